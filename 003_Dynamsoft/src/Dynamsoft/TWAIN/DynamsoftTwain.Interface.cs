@@ -1,0 +1,2465 @@
+namespace Dynamsoft.TWAIN
+{
+    using App.Scanning;
+    using Dynamsoft.Common;
+    using Dynamsoft.TWAIN;
+    using Dynamsoft.TWAIN.Enums;
+    using Dynamsoft.TWAIN.Interface;
+    using K;
+    using Resources;
+    using System;
+    using System.Collections;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Exposed to COM with no class interface of its own, under a fixed GUID and ProgId. Changing
+    /// either value breaks existing COM clients that create the object by those identifiers.
+    /// </summary>
+    [ToolboxBitmap(typeof(ToolboxBitmapHost), "toolbox.bmp"), Guid("9EDBCC62-48FB-4874-99AC-4F54B3D864D8"), ComVisible(true), ClassInterface(ClassInterfaceType.None), ProgId("DynamicDotNetTWAINSDK.DynamicDotNetTwain")]
+    public sealed class TwainManager : IDisposable
+    {
+        private bool versionLogged;
+        private LicenseChecker licenseChecker;
+        private ScannerCore scanner;
+        /// <summary>
+        /// This is shared by all instances and guarded by instancesLock. Every add and remove must
+        /// hold that lock, because ArrayList is not synchronised.
+        /// </summary>
+        private static ArrayList instances = new ArrayList();
+        private static object instancesLock = new object();
+
+        /// <summary>
+        /// Each instance registers itself in a process-wide list under a lock. Dispose removes it,
+        /// so any instance that is never disposed stays reachable from the static list.
+        /// </summary>
+        public TwainManager(string strLicense)
+        {
+            this.licenseChecker = new LicenseChecker(strLicense);
+            this.scanner = new ScannerCore();
+            lock (instancesLock)
+            {
+                instances.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// AcquireImage is a direct alias for EnableSource. It includes the licence hand-off and
+        /// the throw-on-false behaviour.
+        /// </summary>
+        public bool AcquireImage(IAcquireCallback callback)
+        {
+            return this.EnableSource(callback);
+        }
+
+        /// <summary>
+        /// Every public member follows the same pattern. It first clears the last error to Succeed,
+        /// so a stale error from an earlier call is never reported. On failure it records the
+        /// exception and rethrows the exception that g() builds from that recorded error. Members
+        /// that skip the rethrow are marked where they occur.
+        /// </summary>
+        public bool CapGet()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).m();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool CapGetCurrent()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).N();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool CapGetDefault()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).M();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// The index is narrowed to short before use. Values outside the short range wrap around
+        /// instead of failing, for example 32768 becomes -32768. The four edges are read one at a
+        /// time, so a failure on a later edge discards the earlier edges.
+        /// </summary>
+        public Margin CapGetFrame(int iIndex)
+        {
+            float num = 0f;
+            float num2 = 0f;
+            float num3 = 0f;
+            float num4 = 0f;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                // Left, top, right and bottom are read in that order into the Margin constructor's
+                // argument order. Reordering these calls would transpose the edges.
+                this.scanner.GetRegionLeft((short) iIndex, ref num);
+                this.scanner.GetRegionTop((short) iIndex, ref num2);
+                this.scanner.GetRegionRight((short) iIndex, ref num3);
+                this.scanner.GetRegionBottom((short) iIndex, ref num4);
+                return new Margin(num, num2, num3, num4);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool CapIfSupported(TWQC enumMessageType)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).A((uint) enumMessageType);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool CapReset()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).l();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool CapSet()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).L();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool CapSetFrame(int iIndex, Margin margin)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                // The frame index is narrowed to short, as in CapGetFrame, so out-of-range values
+                // wrap around.
+                return this.scanner.SetImageRegion((short) iIndex, margin.Left, margin.Top, margin.Right, margin.Bottom);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool CloseSource()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).W();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// After the source manager is closed, the core's flag is reset as well, so a later open
+        /// starts from a closed state. The result of the close is returned even when it was false.
+        /// </summary>
+        public bool CloseSourceManager()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                flag = ((IScannerOperations)this.scanner).v();
+                ((IScannerOperations)this.scanner).A(false);
+                return flag;
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool DisableSource()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).S();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool EnableSource(IAcquireCallback callback)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                (this.scanner as ScanSettings).SetCallback(callback);
+                // A false start is turned into an exception built from the scanner's last error.
+                // Callers never see a false return from EnableSource or AcquireImage, only true or
+                // a throw.
+                if (!(flag = this.StartSource()))
+                {
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return flag;
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// Private helper with no leading error reset, because its only caller has already reset
+        /// the error.
+        /// </summary>
+        private bool StartSource()
+        {
+            bool flag = false;
+            try
+            {
+                // The licence result is handed to the scanner core before acquisition starts.
+                // Acquisition therefore proceeds whether or not the check passed, and the core
+                // decides what an unlicensed scan does.
+                flag = this.licenseChecker.A();
+                ((IScannerOperations)this.scanner).b(flag);
+                return ((IScannerOperations)this.scanner).T();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool FeedPage()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return (this.scanner as ScanSettings).FeedPage();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool OpenSource()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                // As with EnableSource, a false result from opening the source is converted to an
+                // exception. The returned flag is always true when this method returns normally.
+                if (!(flag = ((IScannerOperations)this.scanner).t()))
+                {
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return flag;
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// This method does not reset the last error first. A call that succeeds leaves any earlier
+        /// error in place.
+        /// </summary>
+        public void SetOpenSourceTimeout(int iMilliseconds)
+        {
+            try
+            {
+                this.scanner.A(iMilliseconds);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool OpenSourceManager()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).V();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool ResetImageLayout()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).I();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool RewindPage()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return (this.scanner as ScanSettings).RewindPage();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool SelectSource()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).w();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool SelectSourceByIndex(int iIndex)
+        {
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).a(iIndex);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool SetFileXFERInfo(string strFileName, TWICapFileFormat enumFileFormat)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).A((FileNameValue)strFileName, (ushort)enumFileFormat);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool SetImageLayout(Margin margin)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return this.scanner.A(margin.Left, margin.Top, margin.Right, margin.Bottom);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool LoadCustomDSData(string strFileName)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).a(strFileName);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool LoadCustomDSDataEx(byte[] bytData)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).A(bytData);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public bool SaveCustomDSData(string strSaveFileName)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return this.scanner.B(strSaveFileName);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// The output starts as an empty array, so callers never receive null when the core leaves
+        /// it unassigned. If the call throws, the empty array is what the caller sees.
+        /// </summary>
+        public bool SaveCustomDSDataEx(out byte[] bytData)
+        {
+            bool flag = false;
+            bytData = new byte[0];
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).A(out bytData);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// The four edges are filled by one call, so the result is either complete or an exception.
+        /// Zeroed edges are never returned after a failure, because the catch rethrows.
+        /// </summary>
+        public Margin GetDefaultImageLayout()
+        {
+            float num = 0f;
+            float num2 = 0f;
+            float num3 = 0f;
+            float num4 = 0f;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                this.scanner.A(out num, out num2, out num3, out num4);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+            return new Margin(num, num2, num3, num4);
+        }
+
+        public Margin GetImageLayout()
+        {
+            float num = 0f;
+            float num2 = 0f;
+            float num3 = 0f;
+            float num4 = 0f;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                this.scanner.a(out num, out num2, out num3, out num4);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+            return new Margin(num, num2, num3, num4);
+        }
+
+        /// <summary>
+        /// The index is widened from short to int, so every short value passes through unchanged,
+        /// including negative ones.
+        /// </summary>
+        public string SourceNameItems(short sIndex)
+        {
+            string str = StringTable.Bf();
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).B((int) sIndex);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public short BitDepth
+        {
+            get
+            {
+                short num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetBitDepth(ref num);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return num;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.SetBitDepth(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public float Brightness
+        {
+            get
+            {
+                float num = 0f;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetBrightness(ref num);
+                    return num;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            // Brightness writes do not throw on failure. Only the getter propagates errors.
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetBrightness(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public TWCapability Capability
+        {
+            get
+            {
+                TWCapability capNone = TWCapability.CAP_NONE;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    capNone = (TWCapability) ((IScannerOperations)this.scanner).n();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return capNone;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).A(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int CapCurrentIndex
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).LineCount();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetLineCount(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public double CapCurrentValue
+        {
+            get
+            {
+                double num = 0.0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).ThresholdA();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetThresholdA(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int CapDefaultIndex
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).ItemCount();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public double CapDefaultValue
+        {
+            get
+            {
+                double num = 0.0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).ThresholdE();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public double GetCapItems(int iIndex)
+        {
+            double num = 0.0;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                this.scanner.GetDoubleValue(iIndex, ref num);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+            return num;
+        }
+
+        public bool SetCapItems(int iIndex, double dbValue)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                flag = (this.scanner as ScanSettings).SetDoubleValue(iIndex, dbValue);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                ((IScannerOperations)this.scanner).g();
+            }
+            // Unlike SetCapItemsString, a failure here is not thrown. The method returns false and
+            // the last error holds the cause.
+            return flag;
+        }
+
+        public string GetCapItemsString(int iIndex)
+        {
+            string str = StringTable.Bf();
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                this.scanner.GetStringValue(iIndex, ref str);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+            return str;
+        }
+
+        public bool SetCapItemsString(int iIndex, string strValue)
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return this.scanner.SetStringValue(iIndex, strValue);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        public double CapMaxValue
+        {
+            get
+            {
+                double num = 0.0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).ThresholdB();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetThresholdB(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public double CapMinValue
+        {
+            get
+            {
+                double num = 0.0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).ThresholdC();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetThresholdC(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int CapNumItems
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return ((IScannerOperations)this.scanner).k();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).A(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public double CapStepSize
+        {
+            get
+            {
+                double num = 0.0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.ThresholdD();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetThresholdD(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public TWCapType CapType
+        {
+            get
+            {
+                TWCapType twon_NONE = TWCapType.TWON_NONE;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    twon_NONE = this.scanner.GetCapType();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return twon_NONE;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).A(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public TWCapValueType CapValueType
+        {
+            get
+            {
+                ushort capValueType = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    capValueType = this.scanner.BuD;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return (TWCapValueType) capValueType;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.BuD = (ushort) value;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public double CapValue
+        {
+            get
+            {
+                double num = 0.0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetCapValue();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.SetCapValue(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public string CapValueString
+        {
+            get
+            {
+                string str = StringTable.Bf();
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetSourceName();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetSourceName(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public float Contrast
+        {
+            get
+            {
+                float num = 0f;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).GetContrast(ref num);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return num;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetContrast(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public string CurrentSourceName
+        {
+            get
+            {
+                string str = StringTable.Bf();
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetDeviceName();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public TWDataSourceStatus DataSourceStatus
+        {
+            get
+            {
+                TWDataSourceStatus twdss_CLOSED = TWDataSourceStatus.TWDSS_CLOSED;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    twdss_CLOSED = (this.scanner as ScanSettings).GetSourceStatus();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return twdss_CLOSED;
+            }
+        }
+
+        public string DefaultSourceName
+        {
+            get
+            {
+                string str = StringTable.Bf();
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return ((IScannerOperations)this.scanner).u();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    // This is the only member whose catch block does not rethrow. The failure is
+                    // recorded, and then the same query is retried once. If that retry throws too,
+                    // the exception escapes unwrapped.
+                    return ((IScannerOperations)this.scanner).u();
+                }
+            }
+        }
+
+        public TWICapDuplex Duplex
+        {
+            get
+            {
+                TWICapDuplex twdx_NONE = TWICapDuplex.TWDX_NONE;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    // The duplex mode is read as an int and cast straight to the enum. Device
+                    // values with no matching member come back as an unnamed enum value without
+                    // being rejected.
+                    int pCapData = 0;
+                    (this.scanner as ScanSettings).GetDuplex(ref pCapData);
+                    return (TWICapDuplex) pCapData;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfAutoBright
+        {
+            get
+            {
+                bool flag = false;
+                bool pBoolean = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetAutoBrightness(ref pBoolean);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.SetAutoBrightness(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfAutoFeed
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetAutoFeed(ref flag);
+                    return flag;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.SetAutoFeed(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfAutoScan
+        {
+            get
+            {
+                bool flag = false;
+                bool pBoolean = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetAutoScan(ref pBoolean);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            // Errors from setting auto-scan are recorded but not thrown.
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetAutoScan(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfDeviceOnline
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetDeviceOnline(ref flag);
+                    return flag;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfDisableSourceAfterAcquire
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.IsDisplayEnabled();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.SetDisplayEnabled(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfDuplexEnabled
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetDuplexEnabled(ref flag);
+                    return flag;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetDuplexEnabled(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfFeederEnabled
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetFeederEnabled(ref flag);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+                // A failed read here is recorded but not thrown, because the result of g() is
+                // discarded. The caller receives false and must check the last error to tell
+                // failure from "disabled".
+                return flag;
+            }
+            // Errors from enabling the feeder are recorded but not thrown.
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetFeederEnabled(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfFeederLoaded
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetFeederLoaded(ref flag);
+                    return flag;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfModalUI
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.IsThumbnailEnabled();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.SetThumbnailEnabled(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfPaperDetectable
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.GetPaperDetectable(ref flag);
+                    return flag;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfShowIndicator
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).GetIndicators(ref flag);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return flag;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetIndicators(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfShowUI
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    flag = this.scanner.IsProgressVisible();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+                // A failed read is swallowed and reported as false.
+                return flag;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.SetProgressVisible(value);
+                }
+                catch (Exception exception)
+                {
+                    // This assignment only changes the local parameter and has no effect outside
+                    // the setter. The recorded error is then thrown as usual.
+                    value = this.scanner.IsProgressVisible();
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public bool IfUIControllable
+        {
+            get
+            {
+                bool flag = false;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).GetUiControllable(ref flag);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return flag;
+            }
+        }
+
+        public int ImageBitsPerPixel
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetSupportedCount();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int ImageLayoutDocumentNumber
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetRotation();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int ImageLayoutFrameNumber
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetPixelSpan();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int ImageLayoutPageNumber
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetCompression();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int ImageLength
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetDefaultIndex();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public TWICapFilterType ImagePixelType
+        {
+            get
+            {
+                TWICapFilterType twft_RED = TWICapFilterType.TWFT_RED;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetFilterType();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public int ImageWidth
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetCurrentIndex();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public float ImageXResolution
+        {
+            get
+            {
+                float num = 0f;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetCurrentFloat();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public float ImageYResolution
+        {
+            get
+            {
+                float num = 0f;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetMaxValue();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public short PageSize
+        {
+            get
+            {
+                short sCapData = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).GetSupportedSizes(ref sCapData);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+                // As with IfFeederEnabled, a failure is swallowed and the caller receives 0.
+                return sCapData;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetSupportedSizes(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public short PendingXFERs
+        {
+            get
+            {
+                short num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    // The count is narrowed to short. Values above 32767 wrap to negative numbers.
+                    num = (short) ((IScannerOperations)this.scanner).j();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return num;
+            }
+        }
+
+        public TWICapPixelFlavor PixelFlavor
+        {
+            get
+            {
+                TWICapPixelFlavor twpf_CHOCOLATE = TWICapPixelFlavor.TWPF_CHOCOLATE;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    // The raw short is cast to the enum without range checking.
+                    short pCapData = 0;
+                    this.scanner.GetPixelFlavor(ref pCapData);
+                    return (TWICapPixelFlavor) pCapData;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            // This setter records failures but never throws, so an unsupported pixel flavour is
+            // silently kept unchanged.
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetPixelFlavor((short) value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                }
+            }
+        }
+
+        public TWICapPixelType PixelType
+        {
+            get
+            {
+                TWICapPixelType twpt_BW = TWICapPixelType.TWPT_BW;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    short pCapData = 0;
+                    this.scanner.GetPixelType(ref pCapData);
+                    return (TWICapPixelType) pCapData;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            // Errors from setting the pixel type are recorded but not thrown. Read PixelType back
+            // to confirm the change.
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetPixelType((short) value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public float Resolution
+        {
+            get
+            {
+                float num = 0f;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).GetXResolution(ref num);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+                // A failed read is swallowed and returns 0. A resolution of 0 therefore signals
+                // that the read failed, not a real setting.
+                return num;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetResolution(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public short SourceCount
+        {
+            get
+            {
+                short num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    num = ((IScannerOperations)this.scanner).U();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return num;
+            }
+        }
+
+        /// <summary>
+        /// Hidden from the designer and not serialised, so the transfer mode has to be set in code
+        /// at run time.
+        /// </summary>
+        [DefaultValue(TWICapSetupXFer.TWSX_NATIVE), Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public TWICapSetupXFer TransferMode
+        {
+            get
+            {
+                TWICapSetupXFer twsx_NATIVE = TWICapSetupXFer.TWSX_NATIVE;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return this.scanner.GetTransferMode();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    // File transfer is refused before any request reaches the scanner when the
+                    // licence check fails. Native and memory modes are passed through without a
+                    // licence check.
+                    if ((value == TWICapSetupXFer.TWSX_FILE) && !this.licenseChecker.A())
+                    {
+                        throw new TwainException(StringTable.fX());
+                    }
+                    ((IScannerOperations)this.scanner).A(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public TWICapUNits Unit
+        {
+            get
+            {
+                TWICapUNits twun_INCHES = TWICapUNits.TWUN_INCHES;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    // The raw short is cast to the enum without range checking. The initial
+                    // TWUN_INCHES default is never returned, because the catch rethrows.
+                    short pCapData = 0;
+                    this.scanner.GetUnits(ref pCapData);
+                    return (TWICapUNits) pCapData;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetUnits((short) value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public short XferCount
+        {
+            get
+            {
+                short sCapData = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).GetTransferCount(ref sCapData);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return sCapData;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetTransferCount(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public string Manufacturer
+        {
+            get
+            {
+                string str = StringTable.fT();
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    // The identity strings convert between string and StringValue in both
+                    // directions. Each setter writes straight into the application identity held
+                    // by the scanner core.
+                    return (string) this.scanner.BUW.BXc;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            // Errors from setting the manufacturer are recorded but not thrown.
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.BUW.BXc = (StringValue) value;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        [Category("Dynamic .NET TWAIN (.NET Framework 4)"), Description("Indicates the product family string for the application identity."), Browsable(true), DefaultValue("Dynamic .NET TWAIN (.NET Framework 4)")]
+        public string ProductFamily
+        {
+            get
+            {
+                string str = StringTable.fs();
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (string) this.scanner.BUW.BXD;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+                // This return is reached only when reading the identity string throws. The error
+                // is recorded, and the value from StringTable.fs() is returned instead.
+                return str;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.BUW.BXD = (StringValue) value;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        [DefaultValue("Dynamic .NET TWAIN (.NET Framework 4)"), Browsable(true), Description("Indicates the product name string for the application identity."), Category("Dynamic .NET TWAIN (.NET Framework 4)")]
+        public string ProductName
+        {
+            get
+            {
+                string str = StringTable.fs();
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (string) this.scanner.BUW.BXd;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.BUW.BXd = (StringValue) value;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        [Browsable(true), DefaultValue("Dynamic .NET TWAIN 8.3"), Category("Dynamic .NET TWAIN (.NET Framework 4)"), Description("Indicates the version info string for the application identity.")]
+        public string VersionInfo
+        {
+            get
+            {
+                string str = StringTable.fS();
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (string) this.scanner.BUW.BXa.Byw;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    this.scanner.BUW.BXa.Byw = (StringValue) value;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public string GetBarcodeText(int barcodeIndex)
+        {
+            string str = StringTable.Bf();
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                this.scanner.GetRecordText(barcodeIndex, out str);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+            return str;
+        }
+
+        public int GetBarcodeInfo(TWEIBarcode barcodeInfoType, int barcodeIndex)
+        {
+            int num = 0;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                this.scanner.GetBarcodeField(barcodeInfoType, barcodeIndex, out num);
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+            return num;
+        }
+
+        public int BarcodeCount
+        {
+            get
+            {
+                int num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).GetRecordCount();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        [Browsable(true), DefaultValue(0)]
+        public short LogLevel
+        {
+            get
+            {
+                short num = 0;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    num = (short) Logger.BWF;
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).g();
+                }
+                // If reading the verbosity throws, 0 is returned and the error is only recorded.
+                return num;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    // Only 0, 1 and 2 are accepted. Any other value, including negatives, leaves
+                    // the current verbosity unchanged and records TWERR_VALUE as the last error
+                    // without throwing. The version line below is still attempted in that case.
+                    if ((value >= 0) && (value < 3))
+                    {
+                        Logger.BWF = (Logger.LogVerbosity) value;
+                    }
+                    else
+                    {
+                        ((IScannerOperations)this.scanner).A(ErrorCode.TWERR_VALUE);
+                    }
+                    if (!this.versionLogged)
+                    {
+                        // The verbosity is held on the static Logger, so it is shared by every
+                        // TwainManager in the process and not stored per instance.
+                        Logger.A(Logger.BWf, string.Format(StringTable.fx(), StringTable.fS(), StringTable.fY(), AppInfo.Bvp));
+                        // The flag stays false while verbosity equals Logger.LogVerbosity.Bzh. A
+                        // later LogLevel assignment then writes the version line again, so the
+                        // line is written once per instance after logging first reaches a level
+                        // other than that one.
+                        this.versionLogged = Logger.BWF != Logger.LogVerbosity.Bzh;
+                    }
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The getter starts from true, but the catch rethrows, so that value is never returned.
+        /// </summary>
+        [Browsable(false), DefaultValue(false)]
+        public bool IfUseTwainDSM
+        {
+            get
+            {
+                bool flag = true;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    flag = ((IScannerOperations)this.scanner).X();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+                return flag;
+            }
+            set
+            {
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).B(value);
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public TWEIMagType MagType
+        {
+            get
+            {
+                TWEIMagType twmd_INVALID = TWEIMagType.TWMD_INVALID;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).MagType();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        public string MagData
+        {
+            get
+            {
+                string pMagData = null;
+                try
+                {
+                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).AsciiText();
+                }
+                catch (Exception exception)
+                {
+                    ((IScannerOperations)this.scanner).A(exception);
+                    throw ((IScannerOperations)this.scanner).g();
+                }
+            }
+        }
+
+        /// <summary>
+        /// This is a thin public entry point for the private helper. The error is reset both here
+        /// and in the helper.
+        /// </summary>
+        public bool EnableSourceUI()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return this.OpenSourceUI();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        private bool OpenSourceUI()
+        {
+            bool flag = false;
+            try
+            {
+                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).s();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// Teardown order: the licence checker is released first, then this instance leaves the
+        /// shared registry, and only then is the scanner core released. If the last step throws,
+        /// the instance is already out of the registry and the licence checker is already disposed,
+        /// so a retry of Dispose will not re-register it.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.licenseChecker != null)
+            {
+                this.licenseChecker.Dispose();
+            }
+            lock (instancesLock)
+            {
+                instances.Remove(this);
+            }
+            try
+            {
+                this.scanner.A();
+            }
+            catch (Exception exception)
+            {
+                ((IScannerOperations)this.scanner).A(exception);
+                throw ((IScannerOperations)this.scanner).g();
+            }
+        }
+
+        /// <summary>
+        /// These last members skip the error reset and the wrapping. Exceptions from the scanner
+        /// core propagate unchanged and the last error is left as it was.
+        /// </summary>
+        public bool ScanInNewProcess
+        {
+            get
+            {
+                return this.scanner.af();
+            }
+            set
+            {
+                // Switching between in-process and separate-process scanning first shuts down the
+                // side currently in use, then flips the mode. Assigning the current value again is
+                // a no-op, so it never closes anything.
+                if (value != this.scanner.af())
+                {
+                    if (this.scanner.af())
+                    {
+                        ((IScannerOperations)this.scanner).A(false);
+                    }
+                    else
+                    {
+                        ((IScannerOperations)this.scanner).v();
+                    }
+                    ((IScannerOperations)this.scanner).C(value);
+                }
+            }
+        }
+
+        public void SetWindowHandle(IntPtr handle)
+        {
+            ((IScannerOperations)this.scanner).A(handle);
+        }
+
+        public bool ProcessMessage(IntPtr hwnd, int message, IntPtr wParam, IntPtr lParam)
+        {
+            // When scanning runs in another process, window messages are not meant for this
+            // process's source. They are reported as unhandled so the host's normal message loop
+            // keeps them.
+            if (this.ScanInNewProcess)
+            {
+                return false;
+            }
+            // Returns true only when the scanner core consumed the message. The host should skip
+            // its own handling in that case.
+            return this.scanner.A(hwnd, message, wParam, lParam);
+        }
+
+        public int ExtendedImageInfoQueryLevel
+        {
+            get
+            {
+                return this.scanner.H();
+            }
+            set
+            {
+                this.scanner.SetItemCount(value);
+            }
+        }
+
+        public bool AlwaysOnTop
+        {
+            get
+            {
+                return this.scanner.l();
+            }
+            set
+            {
+                this.scanner.C(value);
+            }
+        }
+    }
+}
