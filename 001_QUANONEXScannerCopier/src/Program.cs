@@ -99,8 +99,8 @@ namespace QUANONEX.Scanner.Copier
             try
             {
                 // 获取所有名为HXX.Scanner.Starter的进程的引用
-                Process[] starterProcesses = Process.GetProcessesByName("QUANONEX.Scanner.Starter");
-                Process[] scannerClientProcesses = Process.GetProcessesByName("QUANONEXScannerClient");
+                Process[] starterProcesses = GetProcessesByName("QUANONEX.Scanner.Starter");
+                Process[] scannerClientProcesses = GetProcessesByName("QUANONEXScannerClient");
 
                 // 遍历所有进程并向它们发送关闭信号
                 foreach (Process process in starterProcesses)
@@ -123,6 +123,25 @@ namespace QUANONEX.Scanner.Copier
 
 
 		}
+
+        /// <summary>
+        /// Under Mono a managed exe runs as mono-sgen, so its processes are also found by the
+        /// exe name on their command line.
+        /// </summary>
+        static Process[] GetProcessesByName(string name)
+        {
+            var processes = new System.Collections.Generic.List<Process>(Process.GetProcessesByName(name));
+            foreach (Process process in Process.GetProcessesByName("mono-sgen"))
+            {
+                try
+                {
+                    if (File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains(name + ".exe"))
+                        processes.Add(process);
+                }
+                catch (Exception) { }
+            }
+            return processes.ToArray();
+        }
     }
 
 }
