@@ -1,0 +1,23 @@
+CREATE TABLE IF NOT EXISTS tb_file_info (
+    fi_id INTEGER PRIMARY KEY AUTOINCREMENT,
+    fi_SN INTEGER,
+    fi_schema INTEGER,
+    fi_side INTEGER,
+    fi_paper_size INTEGER,
+    fi_name TEXT,
+    fi_full_name TEXT,
+    fi_ext TEXT,
+    fi_size INTEGER,
+    fi_upload_flag INTEGER,
+    fi_createTime DATETIME,
+    fi_updateTime DATETIME,
+    fi_accountId TEXT,
+    fi_examId TEXT,
+    fi_examPaperId TEXT,
+    fi_zipId INTEGER,
+    fi_batchSeq TEXT,
+    fi_isTest INTEGER,
+    fi_token TEXT,
+    fi_server_url TEXT,
+    fi_subjectCode TEXT
+);
