@@ -1302,12 +1302,8 @@ namespace App.Scanning
 
             for (int i = 0; i < this.BuH; i++)
             {
-                // Each group after the first closes the one before, and the last group is closed
-                // after the loop, so N records give N opening and N closing group tags.
-                if (i > 0)
-                {
-                    builder.Append("</Barcode_Group>");
-                }
+                // Each group is closed at the end of its own iteration, so N records give N opening
+                // and N closing group tags.
                 builder.Append("<Barcode_Group>");
                 
                 if (hasBarcodeTypes)
@@ -1323,10 +1319,6 @@ namespace App.Scanning
                     // Trailing NUL characters are trimmed before the printable check, so zero
                     // padding at the end of the device buffer does not force Base64 output.
                     string text = this.EncodeBarcodeText(System.Text.Encoding.ASCII.GetBytes(this.BuI.A(i).TrimEnd(new char[] { '\0' })), ref encoded);
-                    if (hasBarcodeTypes)
-                    {
-                        builder.Append("</Barcode_Group>");
-                    }
                     builder.Append("<BarcodeText Encoding=\"");
                     builder.Append(encoded ? "True" : "False");
                     builder.Append("\">");
@@ -1348,7 +1340,6 @@ namespace App.Scanning
             if (this.BuQ)
             {
                 builder.Append(this.BuildBarcodeParametersXml());
-                builder.Append("</Barcode_Parameters>");
                 builder.Append(this.y());
             }
             builder.Append("</Extended_Image_Bar_Code>");
@@ -1377,6 +1368,7 @@ namespace App.Scanning
                 builder.Append("</Report_Parameters>");
                 builder.Append("<Annotations><![CDATA[");
                 builder.Append(this.BuildExtendedInfoXml());
+                builder.Append("]]></Annotations>");
                 builder.Append("</XML_Doc>");
                 return builder.ToString();
             }

@@ -1207,7 +1207,8 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetAutoBrightness(ref pBoolean);
+                    this.scanner.GetAutoBrightness(ref pBoolean);
+                    return pBoolean;
                 }
                 catch (Exception exception)
                 {
@@ -1271,7 +1272,8 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetAutoScan(ref pBoolean);
+                    this.scanner.GetAutoScan(ref pBoolean);
+                    return pBoolean;
                 }
                 catch (Exception exception)
                 {
@@ -2446,7 +2448,7 @@ namespace Dynamsoft.TWAIN
             }
             set
             {
-                this.scanner.SetItemCount(value);
+                this.scanner.H(value);
             }
         }
 
