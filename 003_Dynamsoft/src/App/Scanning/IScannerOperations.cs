@@ -38,7 +38,7 @@ namespace App.Scanning
         /// <summary>The six numeric barcode fields, at their fixed slots in Buh.</summary>
         static readonly TWEIBarcode[] BarcodeSlots = { TWEIBarcode.TWEI_BARCODEX, TWEIBarcode.TWEI_BARCODEY, TWEIBarcode.TWEI_BARCODETYPE,
             TWEIBarcode.TWEI_BARCODEROTATION, TWEIBarcode.TWEI_BARCODECONFIDENCE, TWEIBarcode.TWEI_BARCODETEXTLENGTH };
-        static string DsmPath { get { return Path.Combine(Path.GetDirectoryName(typeof(IScannerOperations).Assembly.Location), "TwainDsm.exe"); } }
+        static string DsmPath { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TwainDsm.exe"); } }
 
         internal ErrorCode LastError;
         private TwainException lastException;
