@@ -167,6 +167,7 @@ public class AcquireTests
             Assert.Equal(TWDataSourceStatus.TWDSS_ENABLED, twain.DataSourceStatus);
             Assert.True(twain.ProcessMessage(IntPtr.Zero, WM_CLOSE, IntPtr.Zero, IntPtr.Zero));
             Assert.Equal(TWDataSourceStatus.TWDSS_OPENED, twain.DataSourceStatus);
+            Assert.Equal(2, recorder.Events.Count(e => e == "UIClose"));
         }
     }
 }
