@@ -107,7 +107,7 @@ namespace TwainDsm
                 return source.Call(dg, dat, msg, data);
             }
             Reply reply = Manage(dat, msg, data);
-            if (!(dat == Dsm.DAT_STATUS))
+            if (dat != Dsm.DAT_STATUS)
                 dsmStatus = reply.Cc;
             return reply;
         }

@@ -239,8 +239,11 @@ namespace TwainDsm
         {
             if (!caps.TryGetValue(int.Parse(data[0]), out Cap cap)) return Fail(Dsm.TWCC_CAPUNSUPPORTED);
             if (cap.Id == CAP_FEEDERLOADED) cap.Current = feeder > 0 ? "1" : "0";
-            if (cap.Id == ICAP_FRAMES) cap.Current = FrameText(frames[0]);
-            if (cap.Id == ICAP_FRAMES) cap.Items = frames.Select(FrameText).ToList();
+            if (cap.Id == ICAP_FRAMES)
+            {
+                cap.Current = FrameText(frames[0]);
+                cap.Items = frames.Select(FrameText).ToList();
+            }
             switch (msg)
             {
                 case Dsm.MSG_QUERYSUPPORT:

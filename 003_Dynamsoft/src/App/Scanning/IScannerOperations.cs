@@ -697,7 +697,7 @@ namespace App.Scanning
                 else if (id == TWEI_BARCODETEXT) BuI.AddRange(values);
                 else if (id == TWEI_MAGTYPE) BuO = int.Parse(values[0]);
                 else if (id == TWEI_MAGDATA) Buo = Encoding.ASCII.GetBytes(values[0]);
-                else if (A((TWEIBarcode)id) >= 0) Buh.A(A((TWEIBarcode)id)).Bza.AddRange(values.Select(uint.Parse));
+                else if (A((TWEIBarcode)id) is int slot && slot >= 0) Buh.A(slot).Bza.AddRange(values.Select(uint.Parse));
             }
             BuQ = true;
         }
