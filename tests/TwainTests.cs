@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Xml;
 using App.Scanning;
 using Dynamsoft.Common;
 using Dynamsoft.TWAIN;
@@ -36,8 +33,6 @@ class Recorder : IAcquireCallback
 [Collection("twain")]
 public class TwainTests
 {
-    const int WM_CLOSE = 0x10, WM_MOUSEMOVE = 0x200, WM_COMMAND = 0x111;
-
     internal static IScannerOperations Engine(TwainManager twain) => (IScannerOperations)typeof(TwainManager).GetField("scanner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(twain);
 
     internal static TwainManager Open(int index = 0, bool newProcess = false)

@@ -685,7 +685,7 @@ namespace App.Scanning
             Buo = null;
             if (extendedLevel <= 0) return;
             foreach (TWEIBarcode field in BarcodeSlots) Buh.Add(new ExtendedInfo { InfoId = (ushort)field });
-            object[] ids = new object[] { TWEI_BARCODECOUNT, TWEI_BARCODETEXT, TWEI_MAGTYPE, TWEI_MAGDATA }.Concat(BarcodeSlots.Cast<object>().Select(f => (object)(int)f)).ToArray();
+            object[] ids = new object[] { TWEI_BARCODECOUNT, TWEI_BARCODETEXT, TWEI_MAGTYPE, TWEI_MAGDATA }.Concat(BarcodeSlots.Select(f => (object)(int)f)).ToArray();
             string[] r = Source(DG_IMAGE, DAT_EXTIMAGEINFO, MSG_GET, ids);
             for (int i = 0; i + 2 < r.Length; )
             {
