@@ -73,11 +73,12 @@ public class DatabaseTests
         string file = Path.Combine(NewFolder(), "other.db");
         var db = SqlSugarHelper.GetClient($"Data Source={file};");
         db.Ado.ExecuteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tb_file_info.sql")));
-        var record = new tb_file_info { fi_name = "x.pdf", fi_size = 3, fi_upload_flag = 2 };
+        var record = new tb_file_info { fi_name = "x.pdf", fi_size = 3, fi_upload_flag = 2, fi_accountId = "0012" };
         Assert.Equal(1, db.Insertable(record).ExecuteReturnIdentity());
         Assert.Equal(1, record.fi_id);
         var row = SqlSugarHelper.GetClient($"Data Source={file};").Queryable<tb_file_info>().ToList().Single();
         Assert.Equal("x.pdf", row.fi_name);
         Assert.Equal(2, row.fi_upload_flag);
+        Assert.Equal<string>("0012", row.fi_accountId);
     }
 }

@@ -27,6 +27,8 @@ namespace QUANONEX.Scanner.Copier
                 ProcessStartInfo psi = new ProcessStartInfo();
                 // Relaunches this same executable. Command-line arguments are not passed on.
                 psi.FileName = Assembly.GetEntryAssembly().Location;
+                // The elevated copy would otherwise start in the system folder and miss the update path.
+                psi.WorkingDirectory = Directory.GetCurrentDirectory();
                 psi.Verb = "runas";
                 psi.CreateNoWindow = true; // 隐藏控制台窗口
                 psi.UseShellExecute = true; // 使用Shell执行命令
@@ -93,7 +95,7 @@ namespace QUANONEX.Scanner.Copier
         }
         /// <summary>
         /// Kill does not wait for the process to exit, so files may still be locked briefly. The
-        /// copy retries cover that gap. One failing Kill skips all remaining processes.
+        /// copy retries cover that gap. A process that has already exited is passed over.
         /// </summary>
         static void shutdown_process() {
             try
@@ -105,14 +107,28 @@ namespace QUANONEX.Scanner.Copier
                 // 遍历所有进程并向它们发送关闭信号
                 foreach (Process process in starterProcesses)
                 {
-
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception ex)
+                    {
+                        // 进程已经退出，继续关闭其余进程
+                        LogManager.WriteLog(ex);
+                    }
                 }
 
                 foreach (Process process in scannerClientProcesses)
                 {
-
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception ex)
+                    {
+                        // 进程已经退出，继续关闭其余进程
+                        LogManager.WriteLog(ex);
+                    }
                 }
             }
             catch (Exception ex)

@@ -31,11 +31,13 @@ namespace QUANONEX.Scanner.Database
                 // so the working-folder fallback applies.
                 try
                 {
-                    RegistryKey DefaultIcon = Registry.ClassesRoot.OpenSubKey("scannerClient\\DefaultIcon");
-                    // The icon value holds the client's exe path with an icon index suffix;
-                    // removing ",1" leaves a path whose folder holds the db subfolder.
-                    var scannerClientExePath = DefaultIcon.GetValue("").ToString().Replace(",1", "");
-                    scannerClientPath = Path.GetDirectoryName(scannerClientExePath);
+                    using (RegistryKey DefaultIcon = Registry.ClassesRoot.OpenSubKey("scannerClient\\DefaultIcon"))
+                    {
+                        // The icon value holds the client's exe path with an icon index suffix;
+                        // removing ",1" leaves a path whose folder holds the db subfolder.
+                        var scannerClientExePath = DefaultIcon.GetValue("").ToString().Replace(",1", "");
+                        scannerClientPath = Path.GetDirectoryName(scannerClientExePath);
+                    }
                 }
                 catch (Exception)
                 {

@@ -67,7 +67,7 @@ namespace QUANONEX.Scanner.Database
         /// <summary>
         /// 用户id
         /// </summary>
-        public object fi_accountId { get; set; }
+        public string fi_accountId { get; set; }
 
         /// <summary>
         /// 考试id

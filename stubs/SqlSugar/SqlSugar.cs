@@ -147,7 +147,7 @@ namespace SqlSugar
                         {
                             if (reader.IsDBNull(i)) continue;
                             Type type = Nullable.GetUnderlyingType(columns[i].PropertyType) ?? columns[i].PropertyType;
-                            object value = type == typeof(DateTime) ? reader.GetDateTime(i) : type == typeof(object) ? reader.GetValue(i) : Convert.ChangeType(reader.GetValue(i), type);
+                            object value = type == typeof(DateTime) ? reader.GetDateTime(i) : Convert.ChangeType(reader.GetValue(i), type);
                             columns[i].SetValue(item, value);
                         }
                         list.Add(item);

@@ -1255,7 +1255,7 @@ namespace App.Scanning
         {
             try
             {
-                return System.Text.RegularExpressions.Regex.IsMatch(System.Text.Encoding.ASCII.GetString(new byte[] { value }), "^[\x10-\x7f]$");
+                return System.Text.RegularExpressions.Regex.IsMatch(System.Text.Encoding.ASCII.GetString(new byte[] { value }), "^[\x20-\x7e]$");
             }
             catch
             {
