@@ -12,27 +12,24 @@ namespace QUANONEX.Scanner.Copier
         /// </summary>
         static public bool CheckDirs(string fml_sDst,string fml_sSrc)
         {
-            bool bRet = Directory.Exists(fml_sDst);
-            bool blnScr = Directory.Exists(fml_sSrc);
+            bool dstExists = Directory.Exists(fml_sDst);
+            bool srcExists = Directory.Exists(fml_sSrc);
 
-            if(!blnScr)
+            if(!srcExists)
             {
                 LogManager.WriteLog("升级覆盖--源目录不存在" + Environment.NewLine + fml_sSrc);
                 return false;
             }
 
-            if (!bRet)
+            if (!dstExists)
             {
-                bool bDstCreate;
                 try
                 {
                     Directory.CreateDirectory(fml_sDst);
-                    bDstCreate= true;
                     return true;
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    bDstCreate = false;
                     LogManager.WriteLog("升级覆盖--创建目标目录失败" + Environment.NewLine + fml_sDst);
                     return false;
 
@@ -80,7 +77,7 @@ namespace QUANONEX.Scanner.Copier
                             Console.WriteLine("文件 {0} 已存在，跳过拷贝。", newFilePath);
                         }
                     }
-                    catch (System.Exception ex)
+                    catch (System.Exception)
                     {
                         LogManager.WriteLog("升级覆盖--拷贝文件错误");
                     }
