@@ -139,7 +139,7 @@ public class AcquireTests
             Assert.Throws<TwainException>(() => twain.TransferMode = TWICapSetupXFer.TWSX_FILE);
             Assert.Equal(TWICapSetupXFer.TWSX_NATIVE, twain.TransferMode);
             Assert.True(twain.SetFileXFERInfo("page.bmp", TWICapFileFormat.TWFF_BMP));
-            Assert.Equal("page.bmp", TwainTests.Engine(twain).BuP);
+            Assert.Equal("page.bmp", TwainTests.Engine(twain).TransferFileName);
         }
     }
 

@@ -8,22 +8,22 @@ namespace K
     internal static class AppInfo
     {
         internal static bool IsChinese { get { return CultureInfo.CurrentUICulture.Name.StartsWith("zh"); } }
-        internal static string Bvp = typeof(AppInfo).Assembly.GetName().Version.ToString();
+        internal static string Version = typeof(AppInfo).Assembly.GetName().Version.ToString();
     }
 
-    /// <summary>Writes to TwainManager.log beside the application: nothing at Bzh, the version line
+    /// <summary>Writes to TwainManager.log beside the application: nothing at Off, the version line
     /// and errors at Basic, every call to the manager as well at Detailed.</summary>
     internal static class Logger
     {
-        internal enum LogVerbosity { Bzh = 0, Basic = 1, Detailed = 2 }
+        internal enum LogVerbosity { Off = 0, Basic = 1, Detailed = 2 }
 
-        internal static LogVerbosity BWF = LogVerbosity.Bzh;
-        internal static readonly LogVerbosity BWf = LogVerbosity.Basic;
+        internal static LogVerbosity Verbosity = LogVerbosity.Off;
+        internal static readonly LogVerbosity VersionVerbosity = LogVerbosity.Basic;
         internal static string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TwainManager.log");
 
-        internal static void A(LogVerbosity level, string text)
+        internal static void Write(LogVerbosity level, string text)
         {
-            if (BWF == LogVerbosity.Bzh || level > BWF)
+            if (Verbosity == LogVerbosity.Off || level > Verbosity)
             {
                 return;
             }
@@ -52,74 +52,73 @@ namespace K
         public override string ToString() { return value; }
     }
 
-    /// <summary>A frame: BZo left, BZP top, BZp right, BZQ bottom.</summary>
+    /// <summary>A frame: its left, top, right and bottom edges.</summary>
     internal class ImageRegion
     {
-        internal float BZo, BZP, BZp, BZQ;
+        internal float Left, Top, Right, Bottom;
     }
 
     internal class ToolboxBitmapHost
     {
     }
 
-    /// <summary>A list read by position through A(index).</summary>
+    /// <summary>A list read by position through At(index).</summary>
     internal class ItemList<T> : List<T>
     {
-        internal T A(int index) { return this[index]; }
+        internal T At(int index) { return this[index]; }
     }
 
     /// <summary>One extended image information field: its id and its values, one per barcode.</summary>
     internal class ExtendedInfo
     {
         internal ushort InfoId;
-        internal ItemList<uint> Bza = new ItemList<uint>();
+        internal ItemList<uint> Values = new ItemList<uint>();
     }
 
-    /// <summary>A TWAIN identity: BXc manufacturer, BXD product family, BXd product name, BXa version.</summary>
+    /// <summary>A TWAIN identity.</summary>
     internal class Identity
     {
         internal int Id;
-        internal StringValue BXc, BXD, BXd;
-        internal IdentityVersion BXa = new IdentityVersion();
+        internal StringValue Manufacturer, ProductFamily, ProductName;
+        internal IdentityVersion Version = new IdentityVersion();
     }
 
     internal class IdentityVersion
     {
-        internal StringValue Byw;
+        internal StringValue Info;
     }
 
     /// <summary>The container type of the capability being negotiated.</summary>
     internal class CapContainer
     {
-        internal ushort BXG;
+        internal ushort ConType;
     }
 
-    /// <summary>An enumeration's current (BXj) and default (BXK) index.</summary>
+    /// <summary>An enumeration's current and default index.</summary>
     internal class EnumIndexes
     {
-        internal uint BXj, BXK;
+        internal uint Current, Default;
     }
 
-    /// <summary>A range: BzA current, BZz default, BZy maximum, BZY minimum, BZZ step.</summary>
+    /// <summary>A range: its current and default values, maximum, minimum and step.</summary>
     internal class RangeValues
     {
-        internal double BzA, BZz, BZy, BZY, BZZ;
+        internal double Current, Default, Max, Min, Step;
     }
 
-    /// <summary>TWAIN's image information: BZq/BZR x/y resolution, BZr width, BZS length, BZs samples
-    /// per pixel, BZT bits per sample, BZt bits per pixel, BZU planar, BZu pixel type, BZV compression.</summary>
+    /// <summary>TWAIN's image information.</summary>
     internal class ImageInfo
     {
-        internal float BZq, BZR;
-        internal int BZr, BZS, BZs, BZt, BZu, BZV;
-        internal short[] BZT = new short[8];
-        internal bool BZU;
+        internal float XResolution, YResolution;
+        internal int ImageWidth, ImageLength, SamplesPerPixel, BitsPerPixel, PixelType, Compression;
+        internal short[] BitsPerSample = new short[8];
+        internal bool Planar;
     }
 
-    /// <summary>TWAIN's image layout: BZv frame, BZW document, BZw page and BZX frame number.</summary>
+    /// <summary>TWAIN's image layout: the frame, and the document, page and frame numbers.</summary>
     internal class ImageLayout
     {
-        internal ImageRegion BZv = new ImageRegion();
-        internal uint BZW, BZw, BZX;
+        internal ImageRegion Frame = new ImageRegion();
+        internal uint DocumentNumber, PageNumber, FrameNumber;
     }
 }

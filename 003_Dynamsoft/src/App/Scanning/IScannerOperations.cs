@@ -35,7 +35,7 @@ namespace App.Scanning
         protected const int TWRC_FAILURE = 1, TWRC_NOTDSEVENT = 5, TWRC_XFERDONE = 6, TWRC_ENDOFLIST = 7;
         const ushort ICAP_XFERMECH = 0x103, TWTY_UINT16 = 4, TWTY_FRAME = 8, Unknown = ushort.MaxValue;
         const int TWEI_BARCODETEXT = 0x1202, TWEI_BARCODECOUNT = 0x1206, TWEI_MAGDATA = 0x1244, TWEI_MAGTYPE = 0x1245;
-        /// <summary>The six numeric barcode fields, at their fixed slots in Buh.</summary>
+        /// <summary>The six numeric barcode fields, at their fixed slots in BarcodeFields.</summary>
         static readonly TWEIBarcode[] BarcodeSlots = { TWEIBarcode.TWEI_BARCODEX, TWEIBarcode.TWEI_BARCODEY, TWEIBarcode.TWEI_BARCODETYPE,
             TWEIBarcode.TWEI_BARCODEROTATION, TWEIBarcode.TWEI_BARCODECONFIDENCE, TWEIBarcode.TWEI_BARCODETEXTLENGTH };
         static string DsmPath { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TwainDsm.exe"); } }
@@ -54,38 +54,37 @@ namespace App.Scanning
         protected bool inNewProcess, alwaysOnTop;
         protected int openTimeout, extendedLevel;
 
-        /// <summary>BUW: this application's identity; BUw: the open source's.</summary>
-        internal Identity BUW = new Identity(), BUw = new Identity();
-        /// <summary>BuM: source open; BuJ: source enabled; Bui: 0 while images are transferred.</summary>
-        internal bool BuM, BuJ;
-        internal int Bui;
+        /// <summary>This application's identity, and the open source's.</summary>
+        internal Identity AppIdentity = new Identity(), SourceIdentity = new Identity();
+        internal bool SourceOpen, SourceEnabled;
+        /// <summary>0 while images are transferred.</summary>
+        internal int TransferIdle;
 
-        private ushort BuN;
+        private ushort capabilityId;
         private int itemCount;
-        internal CapContainer Buc = new CapContainer();
-        internal ushort BuD;
-        internal double BuB;
-        internal FileNameValue Bub;
-        internal List<double> BUz = new List<double>();
-        internal List<string> Bua = new List<string>();
-        internal List<ImageRegion> BuA = new List<ImageRegion>();
-        internal ImageRegion BuC = new ImageRegion();
-        internal EnumIndexes Bue = new EnumIndexes();
-        internal RangeValues Bud = new RangeValues();
+        internal CapContainer Container = new CapContainer();
+        internal ushort ItemType;
+        internal double CapValue;
+        internal FileNameValue CapValueString;
+        internal List<double> DoubleItems = new List<double>();
+        internal List<string> StringItems = new List<string>();
+        internal List<ImageRegion> FrameItems = new List<ImageRegion>();
+        internal ImageRegion FrameValue = new ImageRegion();
+        internal EnumIndexes Indexes = new EnumIndexes();
+        internal RangeValues Range = new RangeValues();
 
-        /// <summary>BUS: disable after acquiring; BUs: modal interface; BUT: show the interface.</summary>
-        internal bool BUS, BUs, BUT;
-        internal TWICapSetupXFer BuF;
-        internal string BuP = string.Empty;
+        internal bool DisableSourceAfterAcquire, ModalUI, ShowUI;
+        internal TWICapSetupXFer TransferMode;
+        internal string TransferFileName = string.Empty;
         private ushort fileFormat;
-        internal ImageInfo BUZ = new ImageInfo();
-        internal ImageLayout BUy = new ImageLayout();
-        internal bool BuQ;
-        internal int BuH;
-        internal ItemList<string> BuI = new ItemList<string>();
-        internal ItemList<ExtendedInfo> Buh = new ItemList<ExtendedInfo>();
-        internal int BuO = -1;
-        internal byte[] Buo;
+        internal ImageInfo CurrentImageInfo = new ImageInfo();
+        internal ImageLayout CurrentImageLayout = new ImageLayout();
+        internal bool HasExtendedInfo;
+        internal int BarcodeCount;
+        internal ItemList<string> BarcodeTexts = new ItemList<string>();
+        internal ItemList<ExtendedInfo> BarcodeFields = new ItemList<ExtendedInfo>();
+        internal int MagneticType = -1;
+        internal byte[] MagneticData;
 
         public abstract void NotifyPreAllTransfers();
         public abstract void HandlePreTransfer();
@@ -103,32 +102,32 @@ namespace App.Scanning
         public abstract void NotifySourceUIClosed();
 
         #region Errors
-        internal void A(ErrorCode code)
+        internal void SetLastError(ErrorCode code)
         {
             LastError = code;
             lastException = null;
             if (code != ErrorCode.Succeed)
             {
-                Logger.A(Logger.LogVerbosity.Basic, "Error " + code);
+                Logger.Write(Logger.LogVerbosity.Basic, "Error " + code);
             }
         }
 
         /// <summary>A TwainException keeps its code; anything else is recorded as TWCC_BUMMER with its cause.</summary>
-        internal void A(Exception exception)
+        internal void RecordError(Exception exception)
         {
             lastException = exception as TwainException ?? new TwainException(ErrorCode.TWCC_BUMMER, exception);
             LastError = lastException.Code;
         }
 
-        internal TwainException g()
+        internal TwainException CreateException()
         {
             return lastException != null ? lastException.Copy() : new TwainException(LastError);
         }
 
         private TwainException Fail(ErrorCode code)
         {
-            A(code);
-            return g();
+            SetLastError(code);
+            return CreateException();
         }
         #endregion
 
@@ -167,7 +166,7 @@ namespace App.Scanning
             {
                 throw Fail(ErrorCode.TWERR_OPENDSM);
             }
-            Logger.A(Logger.LogVerbosity.Detailed, Shorten(request) + " -> " + Shorten(reply));
+            Logger.Write(Logger.LogVerbosity.Detailed, Shorten(request) + " -> " + Shorten(reply));
             return reply.Split('\t');
         }
 
@@ -182,11 +181,11 @@ namespace App.Scanning
             if (value is IntPtr) return ((IntPtr)value).ToInt64().ToString();
             if (value is double) return ((double)value).ToString("R", CultureInfo.InvariantCulture);
             ImageRegion region = value as ImageRegion;
-            if (region != null) return string.Join(",", new[] { region.BZo, region.BZP, region.BZp, region.BZQ }.Select(v => v.ToString("R", CultureInfo.InvariantCulture)).ToArray());
+            if (region != null) return string.Join(",", new[] { region.Left, region.Top, region.Right, region.Bottom }.Select(v => v.ToString("R", CultureInfo.InvariantCulture)).ToArray());
             return (Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty).Replace('\t', ' ').Replace('\n', ' ');
         }
 
-        private static double D(string text)
+        private static double ParseDouble(string text)
         {
             return double.Parse(text, CultureInfo.InvariantCulture);
         }
@@ -194,7 +193,7 @@ namespace App.Scanning
         private static ImageRegion Frame(string text)
         {
             float[] f = text.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-            return new ImageRegion { BZo = f[0], BZP = f[1], BZp = f[2], BZQ = f[3] };
+            return new ImageRegion { Left = f[0], Top = f[1], Right = f[2], Bottom = f[3] };
         }
 
         private string[] Manager(int dat, int msg, params object[] data)
@@ -205,19 +204,19 @@ namespace App.Scanning
 
         protected string[] Source(int dg, int dat, int msg, params object[] data)
         {
-            if (!BuM) throw Fail(ErrorCode.TWCC_SEQERROR);
-            return Call(BUw.Id, dg, dat, msg, data);
+            if (!SourceOpen) throw Fail(ErrorCode.TWCC_SEQERROR);
+            return Call(SourceIdentity.Id, dg, dat, msg, data);
         }
         #endregion
 
         #region Manager and sources
-        internal bool V()
+        internal bool OpenSourceManager()
         {
             if (dsmOpen) return true;
             if (!File.Exists(DsmPath)) throw Fail(ErrorCode.TWERR_OPENDSM);
             if (inNewProcess)
             {
-                A(true);
+                SetDsmProcess(true);
             }
             else if (dsmEntry == null)
             {
@@ -225,25 +224,25 @@ namespace App.Scanning
                 dsmEntry = (Func<string, string>)Delegate.CreateDelegate(typeof(Func<string, string>), entry);
             }
             appId = 0;
-            string[] reply = Call(0, DG_CONTROL, DAT_PARENT, MSG_OPENDSM, windowHandle, useTwainDsm ? "TWAINDSM" : "twain_32", BUW.BXc, BUW.BXD, BUW.BXd, BUW.BXa.Byw);
+            string[] reply = Call(0, DG_CONTROL, DAT_PARENT, MSG_OPENDSM, windowHandle, useTwainDsm ? "TWAINDSM" : "twain_32", AppIdentity.Manufacturer, AppIdentity.ProductFamily, AppIdentity.ProductName, AppIdentity.Version.Info);
             appId = int.Parse(reply[0]);
             dsmOpen = true;
             return true;
         }
 
-        internal bool v()
+        internal bool CloseSourceManager()
         {
             WaitForOpening();
             if (!dsmOpen) return true;
-            W();
+            CloseSource();
             Call(0, DG_CONTROL, DAT_PARENT, MSG_CLOSEDSM, windowHandle);
             dsmOpen = false;
             selected = null;
             return true;
         }
 
-        /// <summary>A(true) starts the manager's child process; A(false) ends it, and with it all it had open.</summary>
-        internal void A(bool start)
+        /// <summary>SetDsmProcess(true) starts the manager's child process; SetDsmProcess(false) ends it, and with it all it had open.</summary>
+        internal void SetDsmProcess(bool start)
         {
             if (start && dsmProcess == null)
             {
@@ -265,7 +264,7 @@ namespace App.Scanning
                 dsmProcess.Dispose();
                 dsmProcess = null;
             }
-            dsmOpen = BuM = BuJ = false;
+            dsmOpen = SourceOpen = SourceEnabled = false;
         }
 
         private List<Identity> Sources()
@@ -280,7 +279,7 @@ namespace App.Scanning
 
         private static Identity ToIdentity(string[] r)
         {
-            return new Identity { Id = int.Parse(r[0]), BXc = (StringValue)r[1], BXD = (StringValue)r[2], BXd = (StringValue)r[3] };
+            return new Identity { Id = int.Parse(r[0]), Manufacturer = (StringValue)r[1], ProductFamily = (StringValue)r[2], ProductName = (StringValue)r[3] };
         }
 
         private Identity SourceAt(int index)
@@ -290,34 +289,34 @@ namespace App.Scanning
             return list[index];
         }
 
-        internal short U() { return (short)Sources().Count; }
+        internal short GetSourceCount() { return (short)Sources().Count; }
 
-        internal string B(int index) { return (string)SourceAt(index).BXd; }
+        internal string GetSourceName(int index) { return (string)SourceAt(index).ProductName; }
 
-        internal string u() { return (string)ToIdentity(Manager(DAT_IDENTITY, MSG_GETDEFAULT)).BXd; }
+        internal string GetDefaultSourceName() { return (string)ToIdentity(Manager(DAT_IDENTITY, MSG_GETDEFAULT)).ProductName; }
 
-        internal bool w()
+        internal bool SelectSource()
         {
             selected = ToIdentity(Manager(DAT_IDENTITY, MSG_USERSELECT));
             return true;
         }
 
-        internal bool a(int index)
+        internal bool SelectSourceByIndex(int index)
         {
             selected = SourceAt(index);
             return true;
         }
 
         /// <summary>Opens the selected source (the default one when none is), waiting at most the open timeout when one is set.</summary>
-        internal bool t()
+        internal bool OpenSource()
         {
             WaitForOpening();
             if (!dsmOpen)
             {
-                A(ErrorCode.TWCC_SEQERROR);
+                SetLastError(ErrorCode.TWCC_SEQERROR);
                 return false;
             }
-            if (BuM) return true;
+            if (SourceOpen) return true;
             Identity source = selected ?? ToIdentity(Manager(DAT_IDENTITY, MSG_GETDEFAULT));
             object late = new object();
             bool timedOut = false;
@@ -337,12 +336,12 @@ namespace App.Scanning
                 lock (late) timedOut = !open.IsCompleted;
                 if (timedOut)
                 {
-                    A(ErrorCode.TWERR_OPERATION_TIMEOUT);
+                    SetLastError(ErrorCode.TWERR_OPERATION_TIMEOUT);
                     return false;
                 }
             }
-            BUw = ToIdentity(open.GetAwaiter().GetResult());
-            BuM = true;
+            SourceIdentity = ToIdentity(open.GetAwaiter().GetResult());
+            SourceOpen = true;
             return true;
         }
 
@@ -352,68 +351,68 @@ namespace App.Scanning
             opening = null;
         }
 
-        internal bool W()
+        internal bool CloseSource()
         {
-            if (!BuM) return true;
-            if (BuJ) S();
-            Call(0, DG_CONTROL, DAT_IDENTITY, MSG_CLOSEDS, BUw.Id);
-            BuM = false;
-            BUw = new Identity();
+            if (!SourceOpen) return true;
+            if (SourceEnabled) DisableSource();
+            Call(0, DG_CONTROL, DAT_IDENTITY, MSG_CLOSEDS, SourceIdentity.Id);
+            SourceOpen = false;
+            SourceIdentity = new Identity();
             return true;
         }
 
-        internal bool X() { return useTwainDsm; }
+        internal bool GetUseTwainDsm() { return useTwainDsm; }
 
-        internal void B(bool value) { useTwainDsm = value; }
+        internal void SetUseTwainDsm(bool value) { useTwainDsm = value; }
 
-        internal void A(IntPtr handle) { windowHandle = handle; }
+        internal void SetWindowHandle(IntPtr handle) { windowHandle = handle; }
 
-        internal void C(bool value) { inNewProcess = value; }
+        internal void SetScanInNewProcess(bool value) { inNewProcess = value; }
 
-        internal void b(bool value) { licensed = value; }
+        internal void SetLicensed(bool value) { licensed = value; }
         #endregion
 
         #region Capabilities
-        private bool IsText { get { return BuD >= 9 && BuD <= 13; } }
+        private bool IsText { get { return ItemType >= 9 && ItemType <= 13; } }
 
-        internal bool A(TWCapability capability)
+        internal bool SelectCapability(TWCapability capability)
         {
-            BuN = (ushort)capability;
-            Buc.BXG = 0;
-            BuD = Unknown;
+            capabilityId = (ushort)capability;
+            Container.ConType = 0;
+            ItemType = Unknown;
             itemCount = 0;
-            BUz.Clear();
-            Bua.Clear();
-            BuA.Clear();
+            DoubleItems.Clear();
+            StringItems.Clear();
+            FrameItems.Clear();
             return true;
         }
 
-        internal ushort n() { return BuN; }
+        internal ushort GetCapability() { return capabilityId; }
 
-        internal bool A(TWCapType type)
+        internal bool SetCapType(TWCapType type)
         {
-            Buc.BXG = (ushort)type;
+            Container.ConType = (ushort)type;
             return true;
         }
 
-        internal int k() { return itemCount; }
+        internal int GetItemCount() { return itemCount; }
 
-        internal void A(int count) { itemCount = count; }
+        internal void SetItemCount(int count) { itemCount = count; }
 
-        internal bool m() { return ReadCapability(MSG_GET); }
+        internal bool CapGet() { return ReadCapability(MSG_GET); }
 
-        internal bool N() { return ReadCapability(MSG_GETCURRENT); }
+        internal bool CapGetCurrent() { return ReadCapability(MSG_GETCURRENT); }
 
-        internal bool M() { return ReadCapability(MSG_GETDEFAULT); }
+        internal bool CapGetDefault() { return ReadCapability(MSG_GETDEFAULT); }
 
-        internal bool l() { return ReadCapability(MSG_RESET); }
+        internal bool CapReset() { return ReadCapability(MSG_RESET); }
 
         /// <summary>Whether the source supports any of the TWQC operations asked for.</summary>
-        internal bool A(uint operations)
+        internal bool CapIfSupported(uint operations)
         {
             try
             {
-                return (uint.Parse(Source(DG_CONTROL, DAT_CAPABILITY, MSG_QUERYSUPPORT, BuN, (ushort)TWCapType.TWON_ONEVALUE, 0)[3]) & operations) != 0;
+                return (uint.Parse(Source(DG_CONTROL, DAT_CAPABILITY, MSG_QUERYSUPPORT, capabilityId, (ushort)TWCapType.TWON_ONEVALUE, 0)[3]) & operations) != 0;
             }
             catch (TwainException)
             {
@@ -421,31 +420,31 @@ namespace App.Scanning
             }
         }
 
-        /// <summary>Copies the source's container into BuB/Bub/BuC (the current value), the item lists, Bue and Bud.</summary>
+        /// <summary>Copies the source's container into CapValue/CapValueString/FrameValue (the current value), the item lists, Indexes and Range.</summary>
         private bool ReadCapability(int msg)
         {
-            string[] r = Source(DG_CONTROL, DAT_CAPABILITY, msg, BuN, 0, 0);
-            Buc.BXG = ushort.Parse(r[1]);
-            BuD = ushort.Parse(r[2]);
-            BUz.Clear();
-            Bua.Clear();
-            BuA.Clear();
+            string[] r = Source(DG_CONTROL, DAT_CAPABILITY, msg, capabilityId, 0, 0);
+            Container.ConType = ushort.Parse(r[1]);
+            ItemType = ushort.Parse(r[2]);
+            DoubleItems.Clear();
+            StringItems.Clear();
+            FrameItems.Clear();
             int first = 3, count = 1, current = 0;
-            switch ((TWCapType)Buc.BXG)
+            switch ((TWCapType)Container.ConType)
             {
                 case TWCapType.TWON_RANGE:
-                    Bud.BZY = D(r[3]);
-                    Bud.BZy = D(r[4]);
-                    Bud.BZZ = D(r[5]);
-                    Bud.BZz = D(r[6]);
-                    Bud.BzA = D(r[7]);
+                    Range.Min = ParseDouble(r[3]);
+                    Range.Max = ParseDouble(r[4]);
+                    Range.Step = ParseDouble(r[5]);
+                    Range.Default = ParseDouble(r[6]);
+                    Range.Current = ParseDouble(r[7]);
                     first = 7;
                     break;
                 case TWCapType.TWON_ENUMERATION:
-                    Bue.BXj = uint.Parse(r[3]);
-                    Bue.BXK = uint.Parse(r[4]);
+                    Indexes.Current = uint.Parse(r[3]);
+                    Indexes.Default = uint.Parse(r[4]);
                     count = int.Parse(r[5]);
-                    current = (int)Bue.BXj;
+                    current = (int)Indexes.Current;
                     first = 6;
                     break;
                 case TWCapType.TWON_ARRAY:
@@ -456,37 +455,37 @@ namespace App.Scanning
             for (int i = 0; i < count; i++)
             {
                 string item = r[first + i];
-                if (BuD == TWTY_FRAME) BuA.Add(Frame(item));
-                else if (IsText) Bua.Add(item);
-                else BUz.Add(D(item));
+                if (ItemType == TWTY_FRAME) FrameItems.Add(Frame(item));
+                else if (IsText) StringItems.Add(item);
+                else DoubleItems.Add(ParseDouble(item));
             }
             itemCount = count;
             if (current < count)
             {
                 string item = r[first + current];
-                if (BuD == TWTY_FRAME) BuC = Frame(item);
-                else if (IsText) Bub = (FileNameValue)item;
-                else BuB = D(item);
+                if (ItemType == TWTY_FRAME) FrameValue = Frame(item);
+                else if (IsText) CapValueString = (FileNameValue)item;
+                else CapValue = ParseDouble(item);
             }
             return true;
         }
 
         /// <summary>Sends the container as it stands; an item type not yet known is asked of the source first.</summary>
-        internal bool L()
+        internal bool CapSet()
         {
-            if (BuD == Unknown)
+            if (ItemType == Unknown)
             {
-                BuD = ushort.Parse(Source(DG_CONTROL, DAT_CAPABILITY, MSG_GETCURRENT, BuN, 0, 0)[2]);
+                ItemType = ushort.Parse(Source(DG_CONTROL, DAT_CAPABILITY, MSG_GETCURRENT, capabilityId, 0, 0)[2]);
             }
-            var data = new List<object> { BuN, Buc.BXG, BuD };
-            IEnumerable<object> items = (BuD == TWTY_FRAME ? BuA.Cast<object>() : IsText ? Bua.Cast<object>() : BUz.Cast<object>()).Take(itemCount);
-            switch ((TWCapType)Buc.BXG)
+            var data = new List<object> { capabilityId, Container.ConType, ItemType };
+            IEnumerable<object> items = (ItemType == TWTY_FRAME ? FrameItems.Cast<object>() : IsText ? StringItems.Cast<object>() : DoubleItems.Cast<object>()).Take(itemCount);
+            switch ((TWCapType)Container.ConType)
             {
                 case TWCapType.TWON_RANGE:
-                    data.AddRange(new object[] { Bud.BZY, Bud.BZy, Bud.BZZ, Bud.BZz, Bud.BzA });
+                    data.AddRange(new object[] { Range.Min, Range.Max, Range.Step, Range.Default, Range.Current });
                     break;
                 case TWCapType.TWON_ENUMERATION:
-                    data.AddRange(new object[] { Bue.BXj, Bue.BXK, itemCount });
+                    data.AddRange(new object[] { Indexes.Current, Indexes.Default, itemCount });
                     data.AddRange(items);
                     break;
                 case TWCapType.TWON_ARRAY:
@@ -494,7 +493,7 @@ namespace App.Scanning
                     data.AddRange(items);
                     break;
                 default:
-                    data.Add(BuD == TWTY_FRAME ? BuC : IsText ? (object)(string)Bub : BuB);
+                    data.Add(ItemType == TWTY_FRAME ? FrameValue : IsText ? (object)(string)CapValueString : CapValue);
                     break;
             }
             Source(DG_CONTROL, DAT_CAPABILITY, MSG_SET, data.ToArray());
@@ -503,7 +502,7 @@ namespace App.Scanning
         #endregion
 
         #region Layout, custom data, file transfer
-        internal bool I()
+        internal bool ResetImageLayout()
         {
             Source(DG_IMAGE, DAT_IMAGELAYOUT, MSG_RESET);
             return true;
@@ -512,78 +511,78 @@ namespace App.Scanning
         protected void Layout(int msg, out float left, out float top, out float right, out float bottom)
         {
             ImageRegion frame = Frame(Source(DG_IMAGE, DAT_IMAGELAYOUT, msg)[0]);
-            left = frame.BZo;
-            top = frame.BZP;
-            right = frame.BZp;
-            bottom = frame.BZQ;
+            left = frame.Left;
+            top = frame.Top;
+            right = frame.Right;
+            bottom = frame.Bottom;
         }
 
-        internal bool A(out byte[] data)
+        internal bool GetCustomData(out byte[] data)
         {
             data = Convert.FromBase64String(Source(DG_CONTROL, DAT_CUSTOMDSDATA, MSG_GET)[0]);
             return true;
         }
 
-        internal bool A(byte[] data)
+        internal bool SetCustomData(byte[] data)
         {
             Source(DG_CONTROL, DAT_CUSTOMDSDATA, MSG_SET, Convert.ToBase64String(data));
             return true;
         }
 
-        internal bool a(string fileName)
+        internal bool LoadCustomData(string fileName)
         {
-            return A(File.ReadAllBytes(fileName));
+            return SetCustomData(File.ReadAllBytes(fileName));
         }
 
-        internal bool A(FileNameValue fileName, ushort format)
+        internal bool SetFileTransferInfo(FileNameValue fileName, ushort format)
         {
-            BuP = (string)fileName ?? string.Empty;
+            TransferFileName = (string)fileName ?? string.Empty;
             fileFormat = format;
-            if (BuM) Source(DG_CONTROL, DAT_SETUPFILEXFER, MSG_SET, BuP, format);
+            if (SourceOpen) Source(DG_CONTROL, DAT_SETUPFILEXFER, MSG_SET, TransferFileName, format);
             return true;
         }
 
-        internal void A(TWICapSetupXFer mode) { BuF = mode; }
+        internal void SetTransferMode(TWICapSetupXFer mode) { TransferMode = mode; }
         #endregion
 
         #region Acquisition
-        internal int j() { return pending; }
+        internal int GetPendingTransfers() { return pending; }
 
         /// <summary>Enables the source in the transfer mode chosen; without an interface the images come at once.</summary>
-        internal bool T()
+        internal bool EnableSource()
         {
-            if (!BuM)
+            if (!SourceOpen)
             {
-                A(ErrorCode.TWCC_SEQERROR);
+                SetLastError(ErrorCode.TWCC_SEQERROR);
                 return false;
             }
-            Source(DG_CONTROL, DAT_CAPABILITY, MSG_SET, ICAP_XFERMECH, (ushort)TWCapType.TWON_ONEVALUE, TWTY_UINT16, (int)BuF);
-            Source(DG_CONTROL, DAT_USERINTERFACE, MSG_ENABLEDS, BUT, BUs, windowHandle, alwaysOnTop);
-            BuJ = true;
-            Bui = 1;
-            if (!BUT) Event(0, 0);
+            Source(DG_CONTROL, DAT_CAPABILITY, MSG_SET, ICAP_XFERMECH, (ushort)TWCapType.TWON_ONEVALUE, TWTY_UINT16, (int)TransferMode);
+            Source(DG_CONTROL, DAT_USERINTERFACE, MSG_ENABLEDS, ShowUI, ModalUI, windowHandle, alwaysOnTop);
+            SourceEnabled = true;
+            TransferIdle = 1;
+            if (!ShowUI) Event(0, 0);
             return true;
         }
 
-        internal bool s()
+        internal bool EnableSourceUIOnly()
         {
-            Source(DG_CONTROL, DAT_USERINTERFACE, MSG_ENABLEDSUIONLY, true, BUs, windowHandle, alwaysOnTop);
-            BuJ = true;
-            Bui = 1;
+            Source(DG_CONTROL, DAT_USERINTERFACE, MSG_ENABLEDSUIONLY, true, ModalUI, windowHandle, alwaysOnTop);
+            SourceEnabled = true;
+            TransferIdle = 1;
             return true;
         }
 
-        internal bool S()
+        internal bool DisableSource()
         {
             Source(DG_CONTROL, DAT_USERINTERFACE, MSG_DISABLEDS);
-            BuJ = false;
+            SourceEnabled = false;
             return true;
         }
 
         /// <summary>Hands a window message to the enabled source; true when the source consumed it.</summary>
         protected bool Event(int message, long wParam)
         {
-            if (!BuJ || Bui == 0) return false;
+            if (!SourceEnabled || TransferIdle == 0) return false;
             string[] r = Source(DG_CONTROL, DAT_EVENT, MSG_PROCESSEVENT, message, wParam);
             if (rc == TWRC_NOTDSEVENT) return false;
             int twMessage = int.Parse(r[0]);
@@ -594,7 +593,7 @@ namespace App.Scanning
             }
             else if (twMessage == MSG_CLOSEDSREQ || twMessage == MSG_CLOSEDSOK)
             {
-                S();
+                DisableSource();
                 if (inNewProcess) NotifySourceUIClosed(); else NotifySourceUIClose();
             }
             return true;
@@ -606,7 +605,7 @@ namespace App.Scanning
         {
             bool other = inNewProcess;
             cancelled = false;
-            Bui = 0;
+            TransferIdle = 0;
             try
             {
                 if (other) NotifyAllTransfersStarted(); else NotifyPreAllTransfers();
@@ -618,7 +617,7 @@ namespace App.Scanning
                     Bitmap bitmap;
                     try
                     {
-                        bitmap = BuF == TWICapSetupXFer.TWSX_MEMORY ? MemoryTransfer() : NativeTransfer();
+                        bitmap = TransferMode == TWICapSetupXFer.TWSX_MEMORY ? MemoryTransfer() : NativeTransfer();
                         ReadExtendedInfo();
                     }
                     catch (TwainException)
@@ -637,18 +636,18 @@ namespace App.Scanning
             }
             finally
             {
-                Bui = 1;
+                TransferIdle = 1;
             }
             if (other) NotifyAllTransfersDone(); else NotifyPostAllTransfers();
-            if (BUS)
+            if (DisableSourceAfterAcquire)
             {
-                S();
+                DisableSource();
                 if (other) NotifySourceUIClosed(); else NotifySourceUIClose();
             }
         }
 
         /// <summary>Cancels the rest of the transfers after a callback refused one.</summary>
-        internal void O()
+        internal void CancelTransfers()
         {
             cancelled = true;
             if (pending != 0) pending = int.Parse(Source(DG_CONTROL, DAT_PENDINGXFERS, MSG_RESET)[0]);
@@ -657,34 +656,34 @@ namespace App.Scanning
         private void ReadImageInfo()
         {
             string[] r = Source(DG_IMAGE, DAT_IMAGEINFO, MSG_GET);
-            BUZ.BZq = (float)D(r[0]);
-            BUZ.BZR = (float)D(r[1]);
-            BUZ.BZr = int.Parse(r[2]);
-            BUZ.BZS = int.Parse(r[3]);
-            BUZ.BZs = int.Parse(r[4]);
-            for (int i = 0; i < 8; i++) BUZ.BZT[i] = short.Parse(r[5 + i]);
-            BUZ.BZt = int.Parse(r[13]);
-            BUZ.BZU = r[14] == "1";
-            BUZ.BZu = int.Parse(r[15]);
-            BUZ.BZV = int.Parse(r[16]);
+            CurrentImageInfo.XResolution = (float)ParseDouble(r[0]);
+            CurrentImageInfo.YResolution = (float)ParseDouble(r[1]);
+            CurrentImageInfo.ImageWidth = int.Parse(r[2]);
+            CurrentImageInfo.ImageLength = int.Parse(r[3]);
+            CurrentImageInfo.SamplesPerPixel = int.Parse(r[4]);
+            for (int i = 0; i < 8; i++) CurrentImageInfo.BitsPerSample[i] = short.Parse(r[5 + i]);
+            CurrentImageInfo.BitsPerPixel = int.Parse(r[13]);
+            CurrentImageInfo.Planar = r[14] == "1";
+            CurrentImageInfo.PixelType = int.Parse(r[15]);
+            CurrentImageInfo.Compression = int.Parse(r[16]);
             string[] layout = Source(DG_IMAGE, DAT_IMAGELAYOUT, MSG_GET);
-            BUy.BZv = Frame(layout[0]);
-            BUy.BZW = uint.Parse(layout[1]);
-            BUy.BZw = uint.Parse(layout[2]);
-            BUy.BZX = uint.Parse(layout[3]);
+            CurrentImageLayout.Frame = Frame(layout[0]);
+            CurrentImageLayout.DocumentNumber = uint.Parse(layout[1]);
+            CurrentImageLayout.PageNumber = uint.Parse(layout[2]);
+            CurrentImageLayout.FrameNumber = uint.Parse(layout[3]);
         }
 
         /// <summary>Reads the barcode and magnetic fields of the image just transferred, when the query level asks for them.</summary>
         private void ReadExtendedInfo()
         {
-            BuQ = false;
-            BuH = 0;
-            BuI = new ItemList<string>();
-            Buh = new ItemList<ExtendedInfo>();
-            BuO = -1;
-            Buo = null;
+            HasExtendedInfo = false;
+            BarcodeCount = 0;
+            BarcodeTexts = new ItemList<string>();
+            BarcodeFields = new ItemList<ExtendedInfo>();
+            MagneticType = -1;
+            MagneticData = null;
             if (extendedLevel <= 0) return;
-            foreach (TWEIBarcode field in BarcodeSlots) Buh.Add(new ExtendedInfo { InfoId = (ushort)field });
+            foreach (TWEIBarcode field in BarcodeSlots) BarcodeFields.Add(new ExtendedInfo { InfoId = (ushort)field });
             object[] ids = new object[] { TWEI_BARCODECOUNT, TWEI_BARCODETEXT, TWEI_MAGTYPE, TWEI_MAGDATA }.Concat(BarcodeSlots.Select(f => (object)(int)f)).ToArray();
             string[] r = Source(DG_IMAGE, DAT_EXTIMAGEINFO, MSG_GET, ids);
             for (int i = 0; i + 2 < r.Length; )
@@ -693,24 +692,24 @@ namespace App.Scanning
                 string[] values = r.Skip(i + 3).Take(count).ToArray();
                 i += 3 + count;
                 if (count == 0) continue;
-                if (id == TWEI_BARCODECOUNT) BuH = int.Parse(values[0]);
-                else if (id == TWEI_BARCODETEXT) BuI.AddRange(values);
-                else if (id == TWEI_MAGTYPE) BuO = int.Parse(values[0]);
-                else if (id == TWEI_MAGDATA) Buo = Encoding.ASCII.GetBytes(values[0]);
-                else if (A((TWEIBarcode)id) is int slot && slot >= 0) Buh.A(slot).Bza.AddRange(values.Select(uint.Parse));
+                if (id == TWEI_BARCODECOUNT) BarcodeCount = int.Parse(values[0]);
+                else if (id == TWEI_BARCODETEXT) BarcodeTexts.AddRange(values);
+                else if (id == TWEI_MAGTYPE) MagneticType = int.Parse(values[0]);
+                else if (id == TWEI_MAGDATA) MagneticData = Encoding.ASCII.GetBytes(values[0]);
+                else if (GetBarcodeSlot((TWEIBarcode)id) is int slot && slot >= 0) BarcodeFields.At(slot).Values.AddRange(values.Select(uint.Parse));
             }
-            BuQ = true;
+            HasExtendedInfo = true;
         }
 
-        internal int A(TWEIBarcode field)
+        internal int GetBarcodeSlot(TWEIBarcode field)
         {
             return Array.IndexOf(BarcodeSlots, field);
         }
 
         /// <summary>The rest of the extended information report: the magnetic data, when there is some.</summary>
-        internal string y()
+        internal string BuildMagneticDataXml()
         {
-            return Buo == null ? string.Empty : string.Format("<Magnetic_Data Type=\"{0}\">{1}</Magnetic_Data>", BuO, Encoding.ASCII.GetString(Buo));
+            return MagneticData == null ? string.Empty : string.Format("<Magnetic_Data Type=\"{0}\">{1}</Magnetic_Data>", MagneticType, Encoding.ASCII.GetString(MagneticData));
         }
 
         /// <summary>A native transfer hands over a DIB: header, palette, rows bottom-up padded to four bytes.</summary>
@@ -726,8 +725,8 @@ namespace App.Scanning
         private Bitmap MemoryTransfer()
         {
             int size = int.Parse(Source(DG_CONTROL, DAT_SETUPMEMXFER, MSG_GET)[2]);
-            int bytesPerRow = (BUZ.BZr * BUZ.BZt + 7) / 8;
-            byte[] image = new byte[bytesPerRow * BUZ.BZS];
+            int bytesPerRow = (CurrentImageInfo.ImageWidth * CurrentImageInfo.BitsPerPixel + 7) / 8;
+            byte[] image = new byte[bytesPerRow * CurrentImageInfo.ImageLength];
             do
             {
                 string[] r = Source(DG_IMAGE, DAT_IMAGEMEMXFER, MSG_GET, size);
@@ -736,7 +735,7 @@ namespace App.Scanning
                 for (int y = 0; y < rows; y++) Buffer.BlockCopy(strip, y * stripRow, image, (top + y) * bytesPerRow, bytesPerRow);
             }
             while (rc != TWRC_XFERDONE);
-            return MakeBitmap(BUZ.BZr, BUZ.BZS, BUZ.BZt, image, 0, bytesPerRow, false, true);
+            return MakeBitmap(CurrentImageInfo.ImageWidth, CurrentImageInfo.ImageLength, CurrentImageInfo.BitsPerPixel, image, 0, bytesPerRow, false, true);
         }
 
         private Bitmap MakeBitmap(int width, int height, int bits, byte[] data, int offset, int stride, bool bottomUp, bool rgb)
@@ -768,7 +767,7 @@ namespace App.Scanning
                 Marshal.Copy(row, 0, new IntPtr(locked.Scan0.ToInt64() + (long)y * locked.Stride), length);
             }
             bitmap.UnlockBits(locked);
-            bitmap.SetResolution(BUZ.BZq, BUZ.BZR);
+            bitmap.SetResolution(CurrentImageInfo.XResolution, CurrentImageInfo.YResolution);
             return bitmap;
         }
         #endregion

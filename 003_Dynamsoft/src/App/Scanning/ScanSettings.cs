@@ -11,50 +11,50 @@ namespace App.Scanning
         public ScanSettings(){}
         #region 1. Common Functions of Data Sources
         /// <summary>
-        /// Every capability accessor follows one order: A(capability) selects the capability, then
-        /// N() or m() reads it into BuB. On any false step the ref value is left unchanged and
+        /// Every capability accessor follows one order: SelectCapability(capability) selects the capability, then
+        /// CapGetCurrent() or CapGet() reads it into CapValue. On any false step the ref value is left unchanged and
         /// false is returned.
         /// </summary>
         public bool GetTransferCount(ref short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_XFERCOUNT))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_XFERCOUNT))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (short)this.BuB;
+                value = (short)this.CapValue;
                 return true;
             }
             return false;
         }
         /// <summary>
         /// Setters select the capability, then ask for a single-value container, then put the value
-        /// in BuB before L() sends it. Changing BuB before the two selections would send nothing
+        /// in CapValue before CapSet() sends it. Changing CapValue before the two selections would send nothing
         /// useful.
         /// </summary>
         public bool SetTransferCount(short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_XFERCOUNT))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_XFERCOUNT))
             {
                 return false;
             }
-            if (!this.A(TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(TWCapType.TWON_ONEVALUE))
             {
                 return false;
             }
-            this.BuB = (double) value;
-            return this.L();
+            this.CapValue = (double) value;
+            return this.CapSet();
         }
         public bool GetIndicators(ref bool value)
 		{
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_INDICATORS))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_INDICATORS))
             {
                 return false;
             }
-			if(this.m())
+			if(this.CapGet())
 			{
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
 				{
 					value = true;
 				}
@@ -68,33 +68,33 @@ namespace App.Scanning
 		}
         public bool SetIndicators(bool value)
 		{
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_INDICATORS))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_INDICATORS))
             {
                 return false;
             }
-            if (!this.A(TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(TWCapType.TWON_ONEVALUE))
             {
                 return false;
             }
 			if(value)
 			{
-                this.BuB = 1;
+                this.CapValue = 1;
 			}
 			else
 			{
-                this.BuB = 0;
+                this.CapValue = 0;
 			}
-            return this.L();
+            return this.CapSet();
 		}
         public bool GetXResolution(ref float value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_XRESOLUTION))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_XRESOLUTION))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (float)this.BuB;
+                value = (float)this.CapValue;
                 return true;
             }
             return false;
@@ -105,94 +105,94 @@ namespace App.Scanning
         /// </summary>
         public bool SetResolution(float value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_XRESOLUTION))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_XRESOLUTION))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
             {
                 return false;
             }
-            this.BuB = (double)value;
-            if (!this.L())
+            this.CapValue = (double)value;
+            if (!this.CapSet())
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_YRESOLUTION))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_YRESOLUTION))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
             {
                 return false;
             }
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
         public bool GetSupportedSizes(ref short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_SUPPORTEDSIZES))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_SUPPORTEDSIZES))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (short)this.BuB;
+                value = (short)this.CapValue;
                 return true;
             }
             return false;
         }
         public bool SetSupportedSizes(short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_SUPPORTEDSIZES))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_SUPPORTEDSIZES))
             {
                 return false;
             }
-            if (!this.A(TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(TWCapType.TWON_ONEVALUE))
             {
                 return false;
             }
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
 		/// <summary>
 		/// Writing 1 asks the source to act once; there is no value to read back.
 		/// </summary>
 		public bool FeedPage()
 		{
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDPAGE))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDPAGE))
 			{
 				return false;
 			}
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
             {
                 return false;
             }
-            this.BuB = 1;
-			return this.L();
+            this.CapValue = 1;
+			return this.CapSet();
 		}
 		public bool RewindPage()
 		{
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_REWINDPAGE))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_REWINDPAGE))
 			{
 				return false;
 			}
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
             {
                 return false;
             }
-            this.BuB = 1;
-			return this.L();
+            this.CapValue = 1;
+			return this.CapSet();
 		}
         public bool GetUiControllable(ref bool value)
 		{
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_UICONTROLLABLE))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_UICONTROLLABLE))
 			{
 				return false;
 			}
-			if(this.m())
+			if(this.CapGet())
 			{
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
 				{
 					value = true;
 				}
@@ -206,13 +206,13 @@ namespace App.Scanning
 		}
         public bool GetDeviceOnline(ref bool value)
 		{
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DEVICEONLINE))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DEVICEONLINE))
 			{
 				return false;
 			}
-			if(this.m())
+			if(this.CapGet())
 			{
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
 				{
 					value = true;
 				}
@@ -226,13 +226,13 @@ namespace App.Scanning
         }
         public bool GetAutoScan(ref bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOSCAN))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOSCAN))
             {
                 return false;
             }
-            if (this.m())
+            if (this.CapGet())
             {
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
                 {
                     value = true;
                 }
@@ -246,137 +246,137 @@ namespace App.Scanning
         }
         public bool SetAutoScan(bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOSCAN))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOSCAN))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
 			if(value)
 			{
-                this.BuB = 1;
+                this.CapValue = 1;
 			}
 			else
 			{
-                this.BuB = 0;
+                this.CapValue = 0;
 			}
-            return this.L();
+            return this.CapSet();
         }
         public bool GetPixelFlavor(ref short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELFLAVOR))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELFLAVOR))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (short)this.BuB;
+                value = (short)this.CapValue;
                 return true;
             }
             return false;
         }
         public bool SetPixelFlavor(short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELFLAVOR))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELFLAVOR))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
         public bool GetUnits(ref short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_UNITS))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_UNITS))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (short)this.BuB;
+                value = (short)this.CapValue;
                 return true;
             }
             return false;
         }
         public bool SetUnits(short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_UNITS))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_UNITS))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
         public bool GetPixelType(ref short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELTYPE))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELTYPE))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (short)this.BuB;
+                value = (short)this.CapValue;
                 return true;
             }
             return false;
         }
         public bool SetPixelType(short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELTYPE))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_PIXELTYPE))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
         public bool GetBitDepth(ref short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BITDEPTH))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BITDEPTH))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (short)this.BuB;
+                value = (short)this.CapValue;
                 return true;
             }
             return false;
         }
         public bool SetBitDepth(short value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BITDEPTH))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BITDEPTH))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
         public bool GetPaperDetectable(ref bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_PAPERDETECTABLE))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_PAPERDETECTABLE))
             {
                 return false;
             }
-            if (this.m())
+            if (this.CapGet())
             {
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
                 {
                     value = true;
                 }
@@ -390,27 +390,27 @@ namespace App.Scanning
         }
         public bool GetDuplex(ref int value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DUPLEX))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DUPLEX))
             {
                 return false;
             }
-            if (this.m())
+            if (this.CapGet())
             {
-                value = (int)this.BuB;
+                value = (int)this.CapValue;
                 return true;
             }
             return false;
 		}
 		/// <summary>
-		/// The status comes only from local flags. With BuJ set, a BUi of zero means acquiring and
-		/// anything else means enabled. Otherwise BuM tells opened from closed.
+		/// The status comes only from local flags. With SourceEnabled set, a TransferIdle of zero means acquiring and
+		/// anything else means enabled. Otherwise SourceOpen tells opened from closed.
 		/// </summary>
 		public Dynamsoft.TWAIN.Enums.TWDataSourceStatus GetSourceStatus()
 		{
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if (this.BuJ)
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if (this.SourceEnabled)
 			{
-                if (this.Bui == 0)
+                if (this.TransferIdle == 0)
 				{
 					return Dynamsoft.TWAIN.Enums.TWDataSourceStatus.TWDSS_ACQUIRING;
 				}
@@ -419,7 +419,7 @@ namespace App.Scanning
 					return Dynamsoft.TWAIN.Enums.TWDataSourceStatus.TWDSS_ENABLED;
 				}
 			}
-            if (this.BuM)
+            if (this.SourceOpen)
 			{
 				return Dynamsoft.TWAIN.Enums.TWDataSourceStatus.TWDSS_OPENED;
 			}
@@ -433,65 +433,65 @@ namespace App.Scanning
         #region 2. CapNegotiation Functions of Data Sources
         public bool GetContrast(ref float value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_CONTRAST))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_CONTRAST))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (float)this.BuB;
+                value = (float)this.CapValue;
                 return true;
             }
             return false;
         }
         public bool SetContrast(float value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_CONTRAST))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_CONTRAST))
             {
                 return false;
             }
-			if(!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+			if(!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
         public bool GetBrightness(ref float value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BRIGHTNESS))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BRIGHTNESS))
             {
                 return false;
             }
-            if (this.N())
+            if (this.CapGetCurrent())
             {
-                value = (float)this.BuB;
+                value = (float)this.CapValue;
                 return true;
             }
             return false;
         }
         public bool SetBrightness(float value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BRIGHTNESS))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_BRIGHTNESS))
             {
                 return false;
             }
-			if(!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+			if(!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
-            this.BuB = (double)value;
-            return this.L();
+            this.CapValue = (double)value;
+            return this.CapSet();
         }
         public bool GetFeederLoaded(ref bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDERLOADED))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDERLOADED))
             {
                 return false;
             }
-            if (this.m())
+            if (this.CapGet())
             {
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
                 {
                     value = true;
                 }
@@ -505,13 +505,13 @@ namespace App.Scanning
         }
         public bool GetFeederEnabled(ref bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDERENABLED))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDERENABLED))
             {
                 return false;
             }
-            if (this.m())
+            if (this.CapGet())
             {
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
                 {
                     value = true;
                 }
@@ -525,33 +525,33 @@ namespace App.Scanning
         }
         public bool SetFeederEnabled(bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDERENABLED))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_FEEDERENABLED))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
 			if(value)
 			{
-                this.BuB = 1;
+                this.CapValue = 1;
 			}
 			else
 			{
-                this.BuB = 0;
+                this.CapValue = 0;
 			}
-            return this.L();
+            return this.CapSet();
         }
         public bool GetDuplexEnabled(ref bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DUPLEXENABLED))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DUPLEXENABLED))
             {
                 return false;
             }
-            if (this.m())
+            if (this.CapGet())
             {
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
                 {
                     value = true;
                 }
@@ -565,33 +565,33 @@ namespace App.Scanning
         }
         public bool SetDuplexEnabled(bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DUPLEXENABLED))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_DUPLEXENABLED))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
 			if(value)
 			{
-                this.BuB = 1;
+                this.CapValue = 1;
 			}
 			else
 			{
-                this.BuB = 0;
+                this.CapValue = 0;
 			}
-            return this.L();
+            return this.CapSet();
         }
         public bool GetAutoFeed(ref bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOFEED))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOFEED))
             {
                 return false;
             }
-            if (this.m())
+            if (this.CapGet())
             {
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
                 {
                     value = true;
                 }
@@ -605,34 +605,34 @@ namespace App.Scanning
         }
         public bool SetAutoFeed(bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOFEED))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.CAP_AUTOFEED))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
 			if(value)
 			{
-                this.BuB = 1;
+                this.CapValue = 1;
 			}
 			else
 			{
-                this.BuB = 0;
+                this.CapValue = 0;
 			}
-            return this.L();
+            return this.CapSet();
         }
         public bool GetAutoBrightness(ref bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_AUTOBRIGHT))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_AUTOBRIGHT))
             {
                 return false;
             }
 
-            if (this.m())
+            if (this.CapGet())
             {
-                if (this.BuB != 0)
+                if (this.CapValue != 0)
                 {
                     value = true;
                 }
@@ -646,182 +646,182 @@ namespace App.Scanning
         }
         public bool SetAutoBrightness(bool value)
         {
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_AUTOBRIGHT))
+            if (!this.SelectCapability(Dynamsoft.TWAIN.Enums.TWCapability.ICAP_AUTOBRIGHT))
             {
                 return false;
             }
-            if (!this.A(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
+            if (!this.SetCapType(Dynamsoft.TWAIN.Enums.TWCapType.TWON_ONEVALUE))
 			{
 				return false;
 			}
 			if(value)
 			{
-                this.BuB = 1;
+                this.CapValue = 1;
 			}
 			else
 			{
-                this.BuB = 0;
+                this.CapValue = 0;
 			}
-            return this.L();
+            return this.CapSet();
         }
         /// <summary>
-        /// In single-value mode the index is ignored and the one region BuC is overwritten. In list
+        /// In single-value mode the index is ignored and the one region FrameValue is overwritten. In list
         /// mode, an index at or past the end appends one region, so index 10 on a list of 2 adds a
         /// third entry rather than filling slot 10. Negative indexes set the index error.
         /// </summary>
         public bool SetImageRegion(short index, float left, float top, float right, float bottom)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if((TWCapType)this.Buc.BXG == TWCapType.TWON_ONEVALUE)
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if((TWCapType)this.Container.ConType == TWCapType.TWON_ONEVALUE)
             {
-                this.BuC.BZo = left;
-                this.BuC.BZP = top;
-                this.BuC.BZp = right;
-                this.BuC.BZQ = bottom;
+                this.FrameValue.Left = left;
+                this.FrameValue.Top = top;
+                this.FrameValue.Right = right;
+                this.FrameValue.Bottom = bottom;
                 return true;
             }
 
             if(index >= 0)
             {
-                if(index >= this.BuA.Count)
+                if(index >= this.FrameItems.Count)
                 {
-                    ImageRegion huTemp2 = new ImageRegion();
-                    huTemp2.BZo = left;
-                    huTemp2.BZP = top;
-                    huTemp2.BZp = right;
-                    huTemp2.BZQ = bottom;
-                    BuA.Add(huTemp2);
+                    ImageRegion region = new ImageRegion();
+                    region.Left = left;
+                    region.Top = top;
+                    region.Right = right;
+                    region.Bottom = bottom;
+                    FrameItems.Add(region);
                 }
                 else
                 {
-                    ImageRegion huTemp2 = (ImageRegion)BuA[(int)index];
-                    huTemp2.BZo = left;
-                    huTemp2.BZP = top;
-                    huTemp2.BZp = right;
-                    huTemp2.BZQ = bottom;
+                    ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                    region.Left = left;
+                    region.Top = top;
+                    region.Right = right;
+                    region.Bottom = bottom;
                 }
                 return true;
             }
             else
             {
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         /// <summary>
-        /// The region getters read BuC in single-value mode whatever the index. In list mode the
-        /// bound is k(), not the region list count, and a failed read sets value to 0.
+        /// The region getters read FrameValue in single-value mode whatever the index. In list mode the
+        /// bound is GetItemCount(), not the region list count, and a failed read sets value to 0.
         /// </summary>
         public bool GetRegionBottom(short index, ref float value)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if ((TWCapType)this.Buc.BXG == TWCapType.TWON_ONEVALUE)
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if ((TWCapType)this.Container.ConType == TWCapType.TWON_ONEVALUE)
             {
-                value = this.BuC.BZQ;
+                value = this.FrameValue.Bottom;
                 return true;
             }
-            if (index >= 0 && index < k())
+            if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion huTemp = (ImageRegion)BuA[(int)index];
-                value = huTemp.BZQ;
+                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                value = region.Bottom;
                 return true;
             }
             else
             {
                 value = 0;
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         public bool GetRegionTop(short index, ref float value)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if ((TWCapType)this.Buc.BXG == TWCapType.TWON_ONEVALUE)
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if ((TWCapType)this.Container.ConType == TWCapType.TWON_ONEVALUE)
             {
-                value = this.BuC.BZP;
+                value = this.FrameValue.Top;
                 return true;
             }
-            if (index >= 0 && index < k())
+            if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion huTemp = (ImageRegion)BuA[(int)index];
-                value = huTemp.BZP;
+                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                value = region.Top;
                 return true;
             }
             else
             {
                 value = 0;
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         public bool GetRegionRight(short index, ref float value)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if ((TWCapType)this.Buc.BXG == TWCapType.TWON_ONEVALUE)
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if ((TWCapType)this.Container.ConType == TWCapType.TWON_ONEVALUE)
             {
-                value = this.BuC.BZp;
+                value = this.FrameValue.Right;
                 return true;
             }
-            if (index >= 0 && index < k())
+            if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion huTemp = (ImageRegion)BuA[(int)index];
-                value = huTemp.BZp;
+                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                value = region.Right;
                 return true;
             }
             else
             {
                 value = 0;
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         public bool GetRegionLeft(short index, ref float value)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if ((TWCapType)this.Buc.BXG == TWCapType.TWON_ONEVALUE)
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if ((TWCapType)this.Container.ConType == TWCapType.TWON_ONEVALUE)
             {
-                value = this.BuC.BZo;
+                value = this.FrameValue.Left;
                 return true;
             }
-            if (index >= 0 && index < k())
+            if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion huTemp = (ImageRegion)BuA[(int)index];
-                value = huTemp.BZo;
+                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                value = region.Left;
                 return true;
             }
             else
             {
                 value = 0;
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         /// <summary>
-        /// Both value getters bound the index by k(). A failed read returns 0, or "Error" for text,
+        /// Both value getters bound the index by GetItemCount(). A failed read returns 0, or "Error" for text,
         /// along with the index error.
         /// </summary>
         public bool GetDoubleValue(int index, ref double value)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if (index < 0 || index >= k())
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if (index < 0 || index >= GetItemCount())
             {
                 value = 0;
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
-            value = (double)Convert.ToDouble(this.BUz[index]);
+            value = (double)Convert.ToDouble(this.DoubleItems[index]);
             return true;
         }
         public bool GetStringValue(int index, ref string text)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if (index < 0 || index >= k())
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if (index < 0 || index >= GetItemCount())
             {
                 text = ("Error");
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
-            text = Convert.ToString(this.Bua[index]);
+            text = Convert.ToString(this.StringItems[index]);
             return true;
         }
         /// <summary>
@@ -830,91 +830,91 @@ namespace App.Scanning
         /// </summary>
         public bool SetStringValue(int index, string text)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
             if(index >= 0)
             {
-                if (index >= this.Bua.Count)
+                if (index >= this.StringItems.Count)
                 {
-                    this.Bua.Add(text);
+                    this.StringItems.Add(text);
                 }
                 else
                 {
-                    this.Bua[index] = text;
+                    this.StringItems[index] = text;
                 }
                 return true;
             }
             else
             {
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         public bool SetDoubleValue(int index, double value)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
             if(index >= 0)
             {
-                if (index >= this.BUz.Count)
+                if (index >= this.DoubleItems.Count)
                 {
-                    this.BUz.Add(value);
+                    this.DoubleItems.Add(value);
                 }
                 else
                 {
-                    this.BUz[index] = value;
+                    this.DoubleItems[index] = value;
                 }
                 return true;
             }
             else
             {
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         public int GetRecordCount()
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            return this.BuH;
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            return this.BarcodeCount;
         }
         /// <summary>
-        /// BuH is the record count. Outside 0 to BuH-1, text is "Error" and the index error is set.
+        /// BarcodeCount is the record count. Outside 0 to BarcodeCount-1, text is "Error" and the index error is set.
         /// </summary>
         public bool GetRecordText(int index, out string text)
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
-            if(index >= 0 && index < this.BuH)
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            if(index >= 0 && index < this.BarcodeCount)
             {
-                text = this.BuI.A(index);
+                text = this.BarcodeTexts.At(index);
                 return true;
             }
             else
             {
                 text = ("Error");
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
         /// <summary>
-        /// A(barcodeField) returns -1 for a field with no list. The success code is set only after
+        /// GetBarcodeSlot(barcodeField) returns -1 for a field with no list. The success code is set only after
         /// a value has been read.
         /// </summary>
         public bool GetBarcodeField(Dynamsoft.TWAIN.Enums.TWEIBarcode barcodeField, int index, out int value)
         {
             value = 0;
-            int theBarcodeIndex = this.A(barcodeField);
+            int theBarcodeIndex = this.GetBarcodeSlot(barcodeField);
             if(theBarcodeIndex == -1)
             {
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
             else
             {
-                if (index >= 0 && index < this.BuH)
+                if (index >= 0 && index < this.BarcodeCount)
                 {
-                    value = (int)this.Buh.A(theBarcodeIndex).Bza.A(index);
-                    this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+                    value = (int)this.BarcodeFields.At(theBarcodeIndex).Values.At(index);
+                    this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
                     return true;
                 }
-                this.A(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
+                this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
         }
@@ -923,13 +923,13 @@ namespace App.Scanning
         /// </summary>
         public Dynamsoft.TWAIN.Enums.TWEIMagType MagType()
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
             Dynamsoft.TWAIN.Enums.TWEIMagType tweimagType;
             
             tweimagType = Dynamsoft.TWAIN.Enums.TWEIMagType.TWMD_INVALID;
-            if (this.BuO < 2 && this.BuO >= 0)
+            if (this.MagneticType < 2 && this.MagneticType >= 0)
             {
-                tweimagType = (Dynamsoft.TWAIN.Enums.TWEIMagType)this.BuO;
+                tweimagType = (Dynamsoft.TWAIN.Enums.TWEIMagType)this.MagneticType;
             }
             return tweimagType;
         }
@@ -937,15 +937,15 @@ namespace App.Scanning
         /// Returns null when no data is stored. Bytes above 127 come out as the ASCII replacement
         /// character.
         /// </summary>
-        public string AsciiText()
+        public string MagData()
         {
-            this.A(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
+            this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.Succeed);
             string text;
             
             text = null;
-            if(this.Buo != null)
+            if(this.MagneticData != null)
             {
-                text = System.Text.Encoding.ASCII.GetString(this.Buo);
+                text = System.Text.Encoding.ASCII.GetString(this.MagneticData);
             }
             return text;
         }
@@ -956,177 +956,177 @@ namespace App.Scanning
         /// Count accessors cast between int and uint, so a negative value set here is stored as a
         /// large unsigned number.
         /// </summary>
-        public int LineCount()
+        public int GetCurrentIndex()
         {
-            return (int)this.Bue.BXj;
+            return (int)this.Indexes.Current;
         }
-        public void SetLineCount(int value)
+        public void SetCurrentIndex(int value)
         {
-            this.Bue.BXj = (uint)value;
+            this.Indexes.Current = (uint)value;
         }
-        public double ThresholdA()
+        public double GetCurrentValue()
         {
-            return Bud.BzA;
+            return Range.Current;
         }
-        public void SetThresholdA(double value)
+        public void SetCurrentValue(double value)
         {
-            Bud.BzA = value;
+            Range.Current = value;
         }
-        public int ItemCount()
+        public int GetDefaultIndex()
         {
-            return (int)this.Bue.BXK;
+            return (int)this.Indexes.Default;
         }
-        public void SetItemCount(int value)
+        public void SetDefaultIndex(int value)
         {
-            this.Bue.BXK = (uint)value;
+            this.Indexes.Default = (uint)value;
         }
-        public double ThresholdE()
+        public double GetDefaultValue()
         {
-            return Bud.BZz;
+            return Range.Default;
         }
-        public void SetThresholdE(double value)
+        public void SetDefaultValue(double value)
         {
-            Bud.BZz = value;
+            Range.Default = value;
         }
-        public double ThresholdB()
+        public double GetMaxValue()
         {
-            return Bud.BZy;
+            return Range.Max;
         }
-        public void SetThresholdB(double value)
+        public void SetMaxValue(double value)
         {
-            Bud.BZy = value;
+            Range.Max = value;
         }
-        public double ThresholdC()
+        public double GetMinValue()
         {
-            return Bud.BZY;
+            return Range.Min;
         }
-        public void SetThresholdC(double value)
+        public void SetMinValue(double value)
         {
-            Bud.BZY = value;
+            Range.Min = value;
         }
-        public double ThresholdD()
+        public double GetStepSize()
         {
-            return Bud.BZZ;
+            return Range.Step;
         }
-        public void SetThresholdD(double value)
+        public void SetStepSize(double value)
         {
-            Bud.BZZ = value;
+            Range.Step = value;
         }
 
         public TWCapType GetCapType()
         {
-            return (TWCapType)this.Buc.BXG;
+            return (TWCapType)this.Container.ConType;
         }
         public double GetCapValue()
         {
-            return this.BuB;
+            return this.CapValue;
         }
         public void SetCapValue(double value)
         {
-            this.BuB = value;
+            this.CapValue = value;
         }
 
-        public string GetSourceName()
+        public string GetCapValueString()
         {
-            return (string)this.Bub;
+            return (string)this.CapValueString;
         }
-        public void SetSourceName(string name)
+        public void SetCapValueString(string name)
         {
-            this.Bub = (FileNameValue)name;
-        }
-
-        public string GetDeviceName()
-        {
-            return (string)this.BUw.BXd;
+            this.CapValueString = (FileNameValue)name;
         }
 
-        public bool IsDisplayEnabled()
+        public string GetCurrentSourceName()
         {
-            return BUS;
-        }
-        public void SetDisplayEnabled(bool value)
-        {
-            BUS = value;
+            return (string)this.SourceIdentity.ProductName;
         }
 
-        public bool IsThumbnailEnabled()
+        public bool GetDisableSourceAfterAcquire()
         {
-            return this.BUs;
+            return DisableSourceAfterAcquire;
         }
-        public void SetThumbnailEnabled(bool value)
+        public void SetDisableSourceAfterAcquire(bool value)
         {
-            this.BUs = value;
-        }
-
-        public bool IsProgressVisible()
-        {
-            return BUT;
-        }
-        public void SetProgressVisible(bool value)
-        {
-            BUT = value;
+            DisableSourceAfterAcquire = value;
         }
 
-        public int GetSupportedCount()
+        public bool GetModalUI()
         {
-            return this.BUZ.BZt;
+            return this.ModalUI;
+        }
+        public void SetModalUI(bool value)
+        {
+            this.ModalUI = value;
         }
 
-        public int GetRotation()
+        public bool GetShowUI()
         {
-            return (int)this.BUy.BZW;
+            return ShowUI;
+        }
+        public void SetShowUI(bool value)
+        {
+            ShowUI = value;
+        }
+
+        public int GetImageBitsPerPixel()
+        {
+            return this.CurrentImageInfo.BitsPerPixel;
+        }
+
+        public int GetDocumentNumber()
+        {
+            return (int)this.CurrentImageLayout.DocumentNumber;
         }
         public float BottomEdge()
         {
-            return this.BUy.BZv.BZQ;
+            return this.CurrentImageLayout.Frame.Bottom;
         }
         public float LeftEdge()
         {
-            return this.BUy.BZv.BZo;
+            return this.CurrentImageLayout.Frame.Left;
         }
 
-        public int GetPixelSpan()
+        public int GetFrameNumber()
         {
-            return (int)this.BUy.BZX;
+            return (int)this.CurrentImageLayout.FrameNumber;
         }
         public float RightEdge()
         {
-            return this.BUy.BZv.BZp;
+            return this.CurrentImageLayout.Frame.Right;
         }
         public float TopEdge()
         {
-            return this.BUy.BZv.BZP;
+            return this.CurrentImageLayout.Frame.Top;
         }
 
-        public int GetCompression()
+        public int GetPageNumber()
         {
-            return (int)this.BUy.BZw;
+            return (int)this.CurrentImageLayout.PageNumber;
         }
 
-        public int GetDefaultIndex()
+        public int GetImageLength()
         {
-            return this.BUZ.BZS;
+            return this.CurrentImageInfo.ImageLength;
         }
-        public TWICapFilterType GetFilterType()
+        public TWICapFilterType GetImagePixelType()
         {
-            return (TWICapFilterType)this.BUZ.BZu;
+            return (TWICapFilterType)this.CurrentImageInfo.PixelType;
         }
-        public int GetCurrentIndex()
+        public int GetImageWidth()
         {
-            return this.BUZ.BZr;
+            return this.CurrentImageInfo.ImageWidth;
         }
-        public float GetCurrentFloat()
+        public float GetImageXResolution()
         {
-            return this.BUZ.BZq;
+            return this.CurrentImageInfo.XResolution;
         }
-        public float GetMaxValue()
+        public float GetImageYResolution()
         {
-            return this.BUZ.BZR;
+            return this.CurrentImageInfo.YResolution;
         }
 
         public TWICapSetupXFer GetTransferMode()
         {
-            return this.BuF;
+            return this.TransferMode;
         }
         #endregion
 
@@ -1172,7 +1172,7 @@ namespace App.Scanning
             }
         }
         /// <summary>
-        /// A false return from OnPreTransfer calls O(), the same path used after a rejected image.
+        /// A false return from OnPreTransfer calls CancelTransfers(), the same path used after a rejected image.
         /// </summary>
         public override void HandlePreTransfer()
         {
@@ -1180,7 +1180,7 @@ namespace App.Scanning
             {
                 if (!this.AcquireCallback.OnPreTransfer())
                 {
-                    this.O();
+                    this.CancelTransfers();
                 }
             }
         }
@@ -1229,20 +1229,20 @@ namespace App.Scanning
         }
         
         /// <summary>
-        /// Writes the resolution and frame elements only when BZq is non-zero. Otherwise the result
+        /// Writes the resolution and frame elements only when XResolution is non-zero. Otherwise the result
         /// is the empty parameters element.
         /// </summary>
         string BuildImageParametersXml()
         {
             System.Text.StringBuilder builder = new System.Text.StringBuilder("<Image_Parameters>");
-            if(this.BUZ.BZq != 0)
+            if(this.CurrentImageInfo.XResolution != 0)
             {
-                // The Paper attribute takes eight entries of BZT, so that array must hold at least
+                // The Paper attribute takes eight entries of BitsPerSample, so that array must hold at least
                 // eight values or indexing throws, and BuildTransferXml then returns the error
                 // report.
-                builder.AppendFormat("<Image_Resolution Angle=\"{0}\" Units=\"{1}\" XResolution=\"{2}\" XResolutionUnits=\"{3}\" YResolution=\"{4}\" YResolutionUnits=\"{5}\" Paper=\"{6},{7},{8},{9},{10},{11},{12},{13},{14}\" AutoSizeDetection=\"{15}\" WidthFactor=\"{16}\" />", this.BUZ.BZq, this.BUZ.BZR, this.BUZ.BZr, this.BUZ.BZS, this.BUZ.BZt,
-                        this.BUZ.BZs, this.BUZ.BZT[0], this.BUZ.BZT[1], this.BUZ.BZT[2], this.BUZ.BZT[3], this.BUZ.BZT[4], this.BUZ.BZT[5], this.BUZ.BZT[6], this.BUZ.BZT[7], this.BUZ.BZU ? "True" : "False", this.BUZ.BZu, this.BUZ.BZV);
-                builder.AppendFormat("<Imag_Frame Top=\"{0}\" Left=\"{1}\" Bottom=\"{2}\" Right=\"{3}\" Unit=\"{4}\" Duplex=\"{5}\" PixelFlavor=\"{6}\"/>", this.BUy.BZv.BZo, this.BUy.BZv.BZP, this.BUy.BZv.BZp, this.BUy.BZv.BZQ, this.BUy.BZW, this.BUy.BZw, this.BUy.BZX);
+                builder.AppendFormat("<Image_Resolution Angle=\"{0}\" Units=\"{1}\" XResolution=\"{2}\" XResolutionUnits=\"{3}\" YResolution=\"{4}\" YResolutionUnits=\"{5}\" Paper=\"{6},{7},{8},{9},{10},{11},{12},{13},{14}\" AutoSizeDetection=\"{15}\" WidthFactor=\"{16}\" />", this.CurrentImageInfo.XResolution, this.CurrentImageInfo.YResolution, this.CurrentImageInfo.ImageWidth, this.CurrentImageInfo.ImageLength, this.CurrentImageInfo.BitsPerPixel,
+                        this.CurrentImageInfo.SamplesPerPixel, this.CurrentImageInfo.BitsPerSample[0], this.CurrentImageInfo.BitsPerSample[1], this.CurrentImageInfo.BitsPerSample[2], this.CurrentImageInfo.BitsPerSample[3], this.CurrentImageInfo.BitsPerSample[4], this.CurrentImageInfo.BitsPerSample[5], this.CurrentImageInfo.BitsPerSample[6], this.CurrentImageInfo.BitsPerSample[7], this.CurrentImageInfo.Planar ? "True" : "False", this.CurrentImageInfo.PixelType, this.CurrentImageInfo.Compression);
+                builder.AppendFormat("<Imag_Frame Top=\"{0}\" Left=\"{1}\" Bottom=\"{2}\" Right=\"{3}\" Unit=\"{4}\" Duplex=\"{5}\" PixelFlavor=\"{6}\"/>", this.CurrentImageLayout.Frame.Left, this.CurrentImageLayout.Frame.Top, this.CurrentImageLayout.Frame.Right, this.CurrentImageLayout.Frame.Bottom, this.CurrentImageLayout.DocumentNumber, this.CurrentImageLayout.PageNumber, this.CurrentImageLayout.FrameNumber);
             }
             builder.Append("</Image_Parameters>");
             return builder.ToString();
@@ -1296,11 +1296,11 @@ namespace App.Scanning
             System.Text.StringBuilder builder = new System.Text.StringBuilder("<Barcode_Parameters>");
             
             // The report reads the six barcode-type lists at fixed slots 0 to 5, so every one must
-            // exist and hold at least as many entries as the record count (BuH); if any fails, the
+            // exist and hold at least as many entries as the record count (BarcodeCount); if any fails, the
             // type element is left out for every record and only the text is written.
-            bool hasBarcodeTypes = this.Buh != null && this.Buh.Count > barcodeField5 && this.Buh.A(barcodeField2).Bza != null && this.Buh.A(barcodeField2).Bza.Count >= this.BuH && this.Buh.A(barcodeField5).Bza != null && this.Buh.A(barcodeField5).Bza.Count >= this.BuH && this.Buh.A(barcodeField0).Bza != null && this.Buh.A(barcodeField0).Bza.Count >= this.BuH && this.Buh.A(barcodeField1).Bza != null && this.Buh.A(barcodeField1).Bza.Count >= this.BuH && this.Buh.A(barcodeField4).Bza != null && this.Buh.A(barcodeField4).Bza.Count >= this.BuH && this.Buh.A(barcodeField3).Bza != null && this.Buh.A(barcodeField3).Bza.Count >= this.BuH; 
+            bool hasBarcodeTypes = this.BarcodeFields != null && this.BarcodeFields.Count > barcodeField5 && this.BarcodeFields.At(barcodeField2).Values != null && this.BarcodeFields.At(barcodeField2).Values.Count >= this.BarcodeCount && this.BarcodeFields.At(barcodeField5).Values != null && this.BarcodeFields.At(barcodeField5).Values.Count >= this.BarcodeCount && this.BarcodeFields.At(barcodeField0).Values != null && this.BarcodeFields.At(barcodeField0).Values.Count >= this.BarcodeCount && this.BarcodeFields.At(barcodeField1).Values != null && this.BarcodeFields.At(barcodeField1).Values.Count >= this.BarcodeCount && this.BarcodeFields.At(barcodeField4).Values != null && this.BarcodeFields.At(barcodeField4).Values.Count >= this.BarcodeCount && this.BarcodeFields.At(barcodeField3).Values != null && this.BarcodeFields.At(barcodeField3).Values.Count >= this.BarcodeCount; 
 
-            for (int i = 0; i < this.BuH; i++)
+            for (int i = 0; i < this.BarcodeCount; i++)
             {
                 // Each group is closed at the end of its own iteration, so N records give N opening
                 // and N closing group tags.
@@ -1309,16 +1309,16 @@ namespace App.Scanning
                 if (hasBarcodeTypes)
                 {
                     builder.AppendFormat("<Barcode_Type BarcodeType16=\"{0}\" BarcodeType128=\"{1}\" BarcodeType128_11=\"{2}\" BarcodeType128_10=\"{3}\" BarcodeType128_Auto=\"{4}\" BarcodeType39EXT=\"{5}\"/>",
-                     this.Buh.A(barcodeField2).Bza.A(i), this.Buh.A(barcodeField5).Bza.A(i), this.Buh.A(barcodeField0).Bza.A(i), this.Buh.A(barcodeField1).Bza.A(i), this.Buh.A(barcodeField4).Bza.A(i), this.Buh.A(barcodeField3).Bza.A(i));                   
+                     this.BarcodeFields.At(barcodeField2).Values.At(i), this.BarcodeFields.At(barcodeField5).Values.At(i), this.BarcodeFields.At(barcodeField0).Values.At(i), this.BarcodeFields.At(barcodeField1).Values.At(i), this.BarcodeFields.At(barcodeField4).Values.At(i), this.BarcodeFields.At(barcodeField3).Values.At(i));                   
                 }
-                // Text is read by record position from BuI, so a non-empty BuI is taken to hold at
-                // least BuH entries.
-                if (this.BuI.Count != 0)
+                // Text is read by record position from BarcodeTexts, so a non-empty BarcodeTexts is taken to hold at
+                // least BarcodeCount entries.
+                if (this.BarcodeTexts.Count != 0)
                 {
                     bool encoded = false;
                     // Trailing NUL characters are trimmed before the printable check, so zero
                     // padding at the end of the device buffer does not force Base64 output.
-                    string text = this.EncodeBarcodeText(System.Text.Encoding.ASCII.GetBytes(this.BuI.A(i).TrimEnd(new char[] { '\0' })), ref encoded);
+                    string text = this.EncodeBarcodeText(System.Text.Encoding.ASCII.GetBytes(this.BarcodeTexts.At(i).TrimEnd(new char[] { '\0' })), ref encoded);
                     builder.Append("<BarcodeText Encoding=\"");
                     builder.Append(encoded ? "True" : "False");
                     builder.Append("\">");
@@ -1331,16 +1331,16 @@ namespace App.Scanning
             return builder.ToString();
         }
         /// <summary>
-        /// The barcode section is written only when BuQ is set. With it clear, only the empty
+        /// The barcode section is written only when HasExtendedInfo is set. With it clear, only the empty
         /// wrapper element is returned.
         /// </summary>
         string BuildExtendedInfoXml()
         {
             System.Text.StringBuilder builder = new System.Text.StringBuilder("<Extended_Image_Bar_Code>");
-            if (this.BuQ)
+            if (this.HasExtendedInfo)
             {
                 builder.Append(this.BuildBarcodeParametersXml());
-                builder.Append(this.y());
+                builder.Append(this.BuildMagneticDataXml());
             }
             builder.Append("</Extended_Image_Bar_Code>");
             return builder.ToString();
@@ -1357,10 +1357,10 @@ namespace App.Scanning
                 System.Text.StringBuilder builder = new System.Text.StringBuilder("<XML_Doc>");
                 // A file path is written only for file transfer mode, and only when a path has
                 // been set.
-                if(this.BuP.Length != 0 && (this.BuF == TWICapSetupXFer.TWSX_FILE))
+                if(this.TransferFileName.Length != 0 && (this.TransferMode == TWICapSetupXFer.TWSX_FILE))
                 {
                     builder.Append("<File Path=\"");
-                    builder.Append(this.BuP);
+                    builder.Append(this.TransferFileName);
                     builder.Append("\"/>");
                 }
                 builder.Append("<Report_Parameters>");
@@ -1381,7 +1381,7 @@ namespace App.Scanning
 
         /// <summary>
         /// When no callback is registered, the bitmap is dropped and no report is built. A false
-        /// return from OnPostTransfer calls O().
+        /// return from OnPostTransfer calls CancelTransfers().
         /// </summary>
         public override void PostTransferBitmap(Bitmap bitmap)
         {
@@ -1390,13 +1390,13 @@ namespace App.Scanning
                 Bitmap processed = PassThroughBitmap(bitmap);
                 if (!this.AcquireCallback.OnPostTransfer(processed, this.BuildTransferXml()))
                 {
-                    this.O();
+                    this.CancelTransfers();
                 }
             }
         }
 
         /// <summary>
-        /// Same rule as HandlePreTransfer: if the handler refuses, O() is called.
+        /// Same rule as HandlePreTransfer: if the handler refuses, CancelTransfers() is called.
         /// </summary>
         public override void HandlePreTransferStart()
         {
@@ -1404,7 +1404,7 @@ namespace App.Scanning
             {
                 if (!AcquireCallback.OnPreTransfer())
                 {
-                    this.O();
+                    this.CancelTransfers();
                 }
             }
         }
@@ -1417,7 +1417,7 @@ namespace App.Scanning
         #region Self code
 
         /// <summary>
-        /// These are the fixed slots in Buh that BuildBarcodeParametersXml reads for each
+        /// These are the fixed slots in BarcodeFields that BuildBarcodeParametersXml reads for each
         /// barcode-type attribute.
         /// </summary>
         int barcodeField0 = 0;

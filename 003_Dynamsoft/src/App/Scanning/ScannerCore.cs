@@ -8,58 +8,58 @@ namespace App.Scanning
     internal class ScannerCore : ScanSettings
     {
         /// <summary>AlwaysOnTop, handed to the source's interface when it is enabled.</summary>
-        internal new bool l() { return alwaysOnTop; }
+        internal bool GetAlwaysOnTop() { return alwaysOnTop; }
 
-        internal new void C(bool value) { alwaysOnTop = value; }
+        internal void SetAlwaysOnTop(bool value) { alwaysOnTop = value; }
 
         /// <summary>How long OpenSource waits for the source, in milliseconds; 0 waits as long as it takes.</summary>
-        internal new void A(int milliseconds) { openTimeout = milliseconds; }
+        internal void SetOpenSourceTimeout(int milliseconds) { openTimeout = milliseconds; }
 
-        internal bool af() { return inNewProcess; }
+        internal bool GetScanInNewProcess() { return inNewProcess; }
 
-        internal int H() { return extendedLevel; }
+        internal int GetExtendedImageInfoQueryLevel() { return extendedLevel; }
 
-        internal void H(int level) { extendedLevel = level; }
+        internal void SetExtendedImageInfoQueryLevel(int level) { extendedLevel = level; }
 
-        internal bool A(float left, float top, float right, float bottom)
+        internal bool SetImageLayout(float left, float top, float right, float bottom)
         {
-            Source(DG_IMAGE, DAT_IMAGELAYOUT, MSG_SET, new ImageRegion { BZo = left, BZP = top, BZp = right, BZQ = bottom });
+            Source(DG_IMAGE, DAT_IMAGELAYOUT, MSG_SET, new ImageRegion { Left = left, Top = top, Right = right, Bottom = bottom });
             return true;
         }
 
-        internal void a(out float left, out float top, out float right, out float bottom)
+        internal void GetImageLayout(out float left, out float top, out float right, out float bottom)
         {
             Layout(MSG_GET, out left, out top, out right, out bottom);
         }
 
-        internal void A(out float left, out float top, out float right, out float bottom)
+        internal void GetDefaultImageLayout(out float left, out float top, out float right, out float bottom)
         {
             Layout(MSG_GETDEFAULT, out left, out top, out right, out bottom);
         }
 
-        internal bool B(string fileName)
+        internal bool SaveCustomData(string fileName)
         {
             byte[] data;
-            A(out data);
+            GetCustomData(out data);
             File.WriteAllBytes(fileName, data);
             return true;
         }
 
-        internal bool A(IntPtr hwnd, int message, IntPtr wParam, IntPtr lParam)
+        internal bool ProcessMessage(IntPtr hwnd, int message, IntPtr wParam, IntPtr lParam)
         {
             return Event(message, wParam.ToInt64());
         }
 
         /// <summary>Releases everything: the source, the manager and the separate process.</summary>
-        internal void A()
+        internal void Release()
         {
             try
             {
-                v();
+                CloseSourceManager();
             }
             finally
             {
-                A(false);
+                SetDsmProcess(false);
             }
         }
     }

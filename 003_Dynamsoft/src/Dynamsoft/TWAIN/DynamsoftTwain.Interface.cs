@@ -56,7 +56,7 @@ namespace Dynamsoft.TWAIN
         /// <summary>
         /// Every public member follows the same pattern. It first clears the last error to Succeed,
         /// so a stale error from an earlier call is never reported. On failure it records the
-        /// exception and rethrows the exception that g() builds from that recorded error. Members
+        /// exception and rethrows the exception that CreateException() builds from that recorded error. Members
         /// that skip the rethrow are marked where they occur.
         /// </summary>
         public bool CapGet()
@@ -64,13 +64,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).m();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).CapGet();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -79,13 +79,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).N();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).CapGetCurrent();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -94,13 +94,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).M();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).CapGetDefault();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -111,25 +111,25 @@ namespace Dynamsoft.TWAIN
         /// </summary>
         public Margin CapGetFrame(int iIndex)
         {
-            float num = 0f;
-            float num2 = 0f;
-            float num3 = 0f;
-            float num4 = 0f;
+            float left = 0f;
+            float top = 0f;
+            float right = 0f;
+            float bottom = 0f;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 // Left, top, right and bottom are read in that order into the Margin constructor's
                 // argument order. Reordering these calls would transpose the edges.
-                this.scanner.GetRegionLeft((short) iIndex, ref num);
-                this.scanner.GetRegionTop((short) iIndex, ref num2);
-                this.scanner.GetRegionRight((short) iIndex, ref num3);
-                this.scanner.GetRegionBottom((short) iIndex, ref num4);
-                return new Margin(num, num2, num3, num4);
+                this.scanner.GetRegionLeft((short) iIndex, ref left);
+                this.scanner.GetRegionTop((short) iIndex, ref top);
+                this.scanner.GetRegionRight((short) iIndex, ref right);
+                this.scanner.GetRegionBottom((short) iIndex, ref bottom);
+                return new Margin(left, top, right, bottom);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -138,13 +138,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).A((uint) enumMessageType);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).CapIfSupported((uint) enumMessageType);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -153,13 +153,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).l();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).CapReset();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -168,13 +168,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).L();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).CapSet();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -183,15 +183,15 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 // The frame index is narrowed to short, as in CapGetFrame, so out-of-range values
                 // wrap around.
                 return this.scanner.SetImageRegion((short) iIndex, margin.Left, margin.Top, margin.Right, margin.Bottom);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -200,13 +200,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).W();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).CloseSource();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -219,15 +219,15 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                flag = ((IScannerOperations)this.scanner).v();
-                ((IScannerOperations)this.scanner).A(false);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                flag = ((IScannerOperations)this.scanner).CloseSourceManager();
+                ((IScannerOperations)this.scanner).SetDsmProcess(false);
                 return flag;
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -236,13 +236,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).S();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).DisableSource();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -251,21 +251,21 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 (this.scanner as ScanSettings).SetCallback(callback);
                 // A false start is turned into an exception built from the scanner's last error.
                 // Callers never see a false return from EnableSource or AcquireImage, only true or
                 // a throw.
                 if (!(flag = this.StartSource()))
                 {
-                    throw ((IScannerOperations)this.scanner).g();
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return flag;
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -282,13 +282,13 @@ namespace Dynamsoft.TWAIN
                 // Acquisition therefore proceeds whether or not the check passed, and the core
                 // decides what an unlicensed scan does.
                 flag = this.licenseChecker.A();
-                ((IScannerOperations)this.scanner).b(flag);
-                return ((IScannerOperations)this.scanner).T();
+                ((IScannerOperations)this.scanner).SetLicensed(flag);
+                return ((IScannerOperations)this.scanner).EnableSource();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -297,13 +297,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 return (this.scanner as ScanSettings).FeedPage();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -312,19 +312,19 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 // As with EnableSource, a false result from opening the source is converted to an
                 // exception. The returned flag is always true when this method returns normally.
-                if (!(flag = ((IScannerOperations)this.scanner).t()))
+                if (!(flag = ((IScannerOperations)this.scanner).OpenSource()))
                 {
-                    throw ((IScannerOperations)this.scanner).g();
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return flag;
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -336,12 +336,12 @@ namespace Dynamsoft.TWAIN
         {
             try
             {
-                this.scanner.A(iMilliseconds);
+                this.scanner.SetOpenSourceTimeout(iMilliseconds);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -350,13 +350,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).V();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).OpenSourceManager();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -365,13 +365,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).I();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).ResetImageLayout();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -380,13 +380,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 return (this.scanner as ScanSettings).RewindPage();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -395,13 +395,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).w();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).SelectSource();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -409,13 +409,13 @@ namespace Dynamsoft.TWAIN
         {
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).a(iIndex);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).SelectSourceByIndex(iIndex);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -424,13 +424,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).A((FileNameValue)strFileName, (ushort)enumFileFormat);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).SetFileTransferInfo((FileNameValue)strFileName, (ushort)enumFileFormat);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -439,13 +439,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return this.scanner.A(margin.Left, margin.Top, margin.Right, margin.Bottom);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return this.scanner.SetImageLayout(margin.Left, margin.Top, margin.Right, margin.Bottom);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -454,13 +454,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).a(strFileName);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).LoadCustomData(strFileName);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -469,13 +469,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).A(bytData);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).SetCustomData(bytData);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -484,13 +484,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return this.scanner.B(strSaveFileName);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return this.scanner.SaveCustomData(strSaveFileName);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -504,13 +504,13 @@ namespace Dynamsoft.TWAIN
             bytData = new byte[0];
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).A(out bytData);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).GetCustomData(out bytData);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -520,40 +520,40 @@ namespace Dynamsoft.TWAIN
         /// </summary>
         public Margin GetDefaultImageLayout()
         {
-            float num = 0f;
-            float num2 = 0f;
-            float num3 = 0f;
-            float num4 = 0f;
+            float left = 0f;
+            float top = 0f;
+            float right = 0f;
+            float bottom = 0f;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                this.scanner.A(out num, out num2, out num3, out num4);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                this.scanner.GetDefaultImageLayout(out left, out top, out right, out bottom);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
-            return new Margin(num, num2, num3, num4);
+            return new Margin(left, top, right, bottom);
         }
 
         public Margin GetImageLayout()
         {
-            float num = 0f;
-            float num2 = 0f;
-            float num3 = 0f;
-            float num4 = 0f;
+            float left = 0f;
+            float top = 0f;
+            float right = 0f;
+            float bottom = 0f;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                this.scanner.a(out num, out num2, out num3, out num4);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                this.scanner.GetImageLayout(out left, out top, out right, out bottom);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
-            return new Margin(num, num2, num3, num4);
+            return new Margin(left, top, right, bottom);
         }
 
         /// <summary>
@@ -565,13 +565,13 @@ namespace Dynamsoft.TWAIN
             string str = StringTable.Bf();
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).B((int) sIndex);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).GetSourceName((int) sIndex);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -582,13 +582,13 @@ namespace Dynamsoft.TWAIN
                 short num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetBitDepth(ref num);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return num;
             }
@@ -596,13 +596,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.SetBitDepth(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -614,14 +614,14 @@ namespace Dynamsoft.TWAIN
                 float num = 0f;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetBrightness(ref num);
                     return num;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             // Brightness writes do not throw on failure. Only the getter propagates errors.
@@ -629,13 +629,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetBrightness(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -644,30 +644,30 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWCapability capNone = TWCapability.CAP_NONE;
+                TWCapability capability = TWCapability.CAP_NONE;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    capNone = (TWCapability) ((IScannerOperations)this.scanner).n();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    capability = (TWCapability) ((IScannerOperations)this.scanner).GetCapability();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
-                return capNone;
+                return capability;
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    ((IScannerOperations)this.scanner).A(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SelectCapability(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -679,26 +679,26 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).LineCount();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).GetCurrentIndex();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetLineCount(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetCurrentIndex(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -710,26 +710,26 @@ namespace Dynamsoft.TWAIN
                 double num = 0.0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).ThresholdA();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).GetCurrentValue();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetThresholdA(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetCurrentValue(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -741,13 +741,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).ItemCount();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).GetDefaultIndex();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -759,13 +759,13 @@ namespace Dynamsoft.TWAIN
                 double num = 0.0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).ThresholdE();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).GetDefaultValue();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -775,13 +775,13 @@ namespace Dynamsoft.TWAIN
             double num = 0.0;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 this.scanner.GetDoubleValue(iIndex, ref num);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
             return num;
         }
@@ -791,13 +791,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 flag = (this.scanner as ScanSettings).SetDoubleValue(iIndex, dbValue);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                ((IScannerOperations)this.scanner).CreateException();
             }
             // Unlike SetCapItemsString, a failure here is not thrown. The method returns false and
             // the last error holds the cause.
@@ -809,13 +809,13 @@ namespace Dynamsoft.TWAIN
             string str = StringTable.Bf();
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 this.scanner.GetStringValue(iIndex, ref str);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
             return str;
         }
@@ -825,13 +825,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 return this.scanner.SetStringValue(iIndex, strValue);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -842,26 +842,26 @@ namespace Dynamsoft.TWAIN
                 double num = 0.0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).ThresholdB();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).GetMaxValue();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetThresholdB(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetMaxValue(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -873,26 +873,26 @@ namespace Dynamsoft.TWAIN
                 double num = 0.0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).ThresholdC();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).GetMinValue();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetThresholdC(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetMinValue(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -904,26 +904,26 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return ((IScannerOperations)this.scanner).k();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return ((IScannerOperations)this.scanner).GetItemCount();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    ((IScannerOperations)this.scanner).A(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetItemCount(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -935,26 +935,26 @@ namespace Dynamsoft.TWAIN
                 double num = 0.0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.ThresholdD();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetStepSize();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetThresholdD(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetStepSize(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -963,30 +963,30 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWCapType twon_NONE = TWCapType.TWON_NONE;
+                TWCapType capType = TWCapType.TWON_NONE;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    twon_NONE = this.scanner.GetCapType();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    capType = this.scanner.GetCapType();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
-                return twon_NONE;
+                return capType;
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    ((IScannerOperations)this.scanner).A(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetCapType(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -998,13 +998,13 @@ namespace Dynamsoft.TWAIN
                 ushort capValueType = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    capValueType = this.scanner.BuD;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    capValueType = this.scanner.ItemType;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return (TWCapValueType) capValueType;
             }
@@ -1012,13 +1012,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.BuD = (ushort) value;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.ItemType = (ushort) value;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1030,26 +1030,26 @@ namespace Dynamsoft.TWAIN
                 double num = 0.0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     return this.scanner.GetCapValue();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.SetCapValue(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1061,26 +1061,26 @@ namespace Dynamsoft.TWAIN
                 string str = StringTable.Bf();
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetSourceName();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetCapValueString();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetSourceName(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    (this.scanner as ScanSettings).SetCapValueString(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1092,13 +1092,13 @@ namespace Dynamsoft.TWAIN
                 float num = 0f;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).GetContrast(ref num);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return num;
             }
@@ -1106,13 +1106,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetContrast(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1124,13 +1124,13 @@ namespace Dynamsoft.TWAIN
                 string str = StringTable.Bf();
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetDeviceName();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetCurrentSourceName();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1139,18 +1139,18 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWDataSourceStatus twdss_CLOSED = TWDataSourceStatus.TWDSS_CLOSED;
+                TWDataSourceStatus status = TWDataSourceStatus.TWDSS_CLOSED;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    twdss_CLOSED = (this.scanner as ScanSettings).GetSourceStatus();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    status = (this.scanner as ScanSettings).GetSourceStatus();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
-                return twdss_CLOSED;
+                return status;
             }
         }
 
@@ -1161,16 +1161,16 @@ namespace Dynamsoft.TWAIN
                 string str = StringTable.Bf();
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return ((IScannerOperations)this.scanner).u();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return ((IScannerOperations)this.scanner).GetDefaultSourceName();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).RecordError(exception);
                     // This is the only member whose catch block does not rethrow. The failure is
                     // recorded, and then the same query is retried once. If that retry throws too,
                     // the exception escapes unwrapped.
-                    return ((IScannerOperations)this.scanner).u();
+                    return ((IScannerOperations)this.scanner).GetDefaultSourceName();
                 }
             }
         }
@@ -1182,7 +1182,7 @@ namespace Dynamsoft.TWAIN
                 TWICapDuplex twdx_NONE = TWICapDuplex.TWDX_NONE;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     // The duplex mode is read as an int and cast straight to the enum. Device
                     // values with no matching member come back as an unnamed enum value without
                     // being rejected.
@@ -1192,8 +1192,8 @@ namespace Dynamsoft.TWAIN
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1206,27 +1206,27 @@ namespace Dynamsoft.TWAIN
                 bool pBoolean = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetAutoBrightness(ref pBoolean);
                     return pBoolean;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.SetAutoBrightness(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1238,27 +1238,27 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetAutoFeed(ref flag);
                     return flag;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.SetAutoFeed(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1271,14 +1271,14 @@ namespace Dynamsoft.TWAIN
                 bool pBoolean = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetAutoScan(ref pBoolean);
                     return pBoolean;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             // Errors from setting auto-scan are recorded but not thrown.
@@ -1286,13 +1286,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetAutoScan(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1304,14 +1304,14 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetDeviceOnline(ref flag);
                     return flag;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1323,26 +1323,26 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.IsDisplayEnabled();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetDisableSourceAfterAcquire();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.SetDisplayEnabled(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.SetDisableSourceAfterAcquire(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1354,27 +1354,27 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetDuplexEnabled(ref flag);
                     return flag;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetDuplexEnabled(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1386,15 +1386,15 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetFeederEnabled(ref flag);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
-                // A failed read here is recorded but not thrown, because the result of g() is
+                // A failed read here is recorded but not thrown, because the result of CreateException() is
                 // discarded. The caller receives false and must check the last error to tell
                 // failure from "disabled".
                 return flag;
@@ -1404,13 +1404,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetFeederEnabled(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1422,14 +1422,14 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetFeederLoaded(ref flag);
                     return flag;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1441,26 +1441,26 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.IsThumbnailEnabled();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetModalUI();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.SetThumbnailEnabled(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.SetModalUI(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1472,14 +1472,14 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     this.scanner.GetPaperDetectable(ref flag);
                     return flag;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1491,13 +1491,13 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).GetIndicators(ref flag);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return flag;
             }
@@ -1505,13 +1505,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetIndicators(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1523,13 +1523,13 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    flag = this.scanner.IsProgressVisible();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    flag = this.scanner.GetShowUI();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
                 // A failed read is swallowed and reported as false.
                 return flag;
@@ -1538,16 +1538,16 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.SetProgressVisible(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.SetShowUI(value);
                 }
                 catch (Exception exception)
                 {
                     // This assignment only changes the local parameter and has no effect outside
                     // the setter. The recorded error is then thrown as usual.
-                    value = this.scanner.IsProgressVisible();
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    value = this.scanner.GetShowUI();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1559,13 +1559,13 @@ namespace Dynamsoft.TWAIN
                 bool flag = false;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).GetUiControllable(ref flag);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return flag;
             }
@@ -1578,13 +1578,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetSupportedCount();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetImageBitsPerPixel();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1596,13 +1596,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetRotation();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetDocumentNumber();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1614,13 +1614,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetPixelSpan();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetFrameNumber();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1632,13 +1632,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetCompression();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetPageNumber();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1650,13 +1650,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetDefaultIndex();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetImageLength();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1668,13 +1668,13 @@ namespace Dynamsoft.TWAIN
                 TWICapFilterType twft_RED = TWICapFilterType.TWFT_RED;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetFilterType();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetImagePixelType();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1686,13 +1686,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetCurrentIndex();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetImageWidth();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1704,13 +1704,13 @@ namespace Dynamsoft.TWAIN
                 float num = 0f;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetCurrentFloat();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetImageXResolution();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1722,13 +1722,13 @@ namespace Dynamsoft.TWAIN
                 float num = 0f;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return this.scanner.GetMaxValue();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return this.scanner.GetImageYResolution();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1740,13 +1740,13 @@ namespace Dynamsoft.TWAIN
                 short sCapData = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).GetSupportedSizes(ref sCapData);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
                 // As with IfFeederEnabled, a failure is swallowed and the caller receives 0.
                 return sCapData;
@@ -1755,13 +1755,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetSupportedSizes(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1773,14 +1773,14 @@ namespace Dynamsoft.TWAIN
                 short num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     // The count is narrowed to short. Values above 32767 wrap to negative numbers.
-                    num = (short) ((IScannerOperations)this.scanner).j();
+                    num = (short) ((IScannerOperations)this.scanner).GetPendingTransfers();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return num;
             }
@@ -1793,7 +1793,7 @@ namespace Dynamsoft.TWAIN
                 TWICapPixelFlavor twpf_CHOCOLATE = TWICapPixelFlavor.TWPF_CHOCOLATE;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     // The raw short is cast to the enum without range checking.
                     short pCapData = 0;
                     this.scanner.GetPixelFlavor(ref pCapData);
@@ -1801,8 +1801,8 @@ namespace Dynamsoft.TWAIN
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             // This setter records failures but never throws, so an unsupported pixel flavour is
@@ -1811,12 +1811,12 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetPixelFlavor((short) value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
+                    ((IScannerOperations)this.scanner).RecordError(exception);
                 }
             }
         }
@@ -1828,15 +1828,15 @@ namespace Dynamsoft.TWAIN
                 TWICapPixelType twpt_BW = TWICapPixelType.TWPT_BW;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     short pCapData = 0;
                     this.scanner.GetPixelType(ref pCapData);
                     return (TWICapPixelType) pCapData;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             // Errors from setting the pixel type are recorded but not thrown. Read PixelType back
@@ -1845,13 +1845,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetPixelType((short) value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1863,13 +1863,13 @@ namespace Dynamsoft.TWAIN
                 float num = 0f;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).GetXResolution(ref num);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
                 // A failed read is swallowed and returns 0. A resolution of 0 therefore signals
                 // that the read failed, not a real setting.
@@ -1879,13 +1879,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetResolution(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1897,13 +1897,13 @@ namespace Dynamsoft.TWAIN
                 short num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    num = ((IScannerOperations)this.scanner).U();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    num = ((IScannerOperations)this.scanner).GetSourceCount();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return num;
             }
@@ -1921,20 +1921,20 @@ namespace Dynamsoft.TWAIN
                 TWICapSetupXFer twsx_NATIVE = TWICapSetupXFer.TWSX_NATIVE;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     return this.scanner.GetTransferMode();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     // File transfer is refused before any request reaches the scanner when the
                     // licence check fails. Native and memory modes are passed through without a
                     // licence check.
@@ -1942,12 +1942,12 @@ namespace Dynamsoft.TWAIN
                     {
                         throw new TwainException(StringTable.fX());
                     }
-                    ((IScannerOperations)this.scanner).A(value);
+                    ((IScannerOperations)this.scanner).SetTransferMode(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1959,7 +1959,7 @@ namespace Dynamsoft.TWAIN
                 TWICapUNits twun_INCHES = TWICapUNits.TWUN_INCHES;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     // The raw short is cast to the enum without range checking. The initial
                     // TWUN_INCHES default is never returned, because the catch rethrows.
                     short pCapData = 0;
@@ -1968,21 +1968,21 @@ namespace Dynamsoft.TWAIN
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetUnits((short) value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -1994,13 +1994,13 @@ namespace Dynamsoft.TWAIN
                 short sCapData = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).GetTransferCount(ref sCapData);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return sCapData;
             }
@@ -2008,13 +2008,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     (this.scanner as ScanSettings).SetTransferCount(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2026,16 +2026,16 @@ namespace Dynamsoft.TWAIN
                 string str = StringTable.fT();
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     // The identity strings convert between string and StringValue in both
                     // directions. Each setter writes straight into the application identity held
                     // by the scanner core.
-                    return (string) this.scanner.BUW.BXc;
+                    return (string) this.scanner.AppIdentity.Manufacturer;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             // Errors from setting the manufacturer are recorded but not thrown.
@@ -2043,13 +2043,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.BUW.BXc = (StringValue) value;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.AppIdentity.Manufacturer = (StringValue) value;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2062,13 +2062,13 @@ namespace Dynamsoft.TWAIN
                 string str = StringTable.fs();
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (string) this.scanner.BUW.BXD;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (string) this.scanner.AppIdentity.ProductFamily;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
                 // This return is reached only when reading the identity string throws. The error
                 // is recorded, and the value from StringTable.fs() is returned instead.
@@ -2078,13 +2078,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.BUW.BXD = (StringValue) value;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.AppIdentity.ProductFamily = (StringValue) value;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2097,26 +2097,26 @@ namespace Dynamsoft.TWAIN
                 string str = StringTable.fs();
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (string) this.scanner.BUW.BXd;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (string) this.scanner.AppIdentity.ProductName;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.BUW.BXd = (StringValue) value;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.AppIdentity.ProductName = (StringValue) value;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2129,26 +2129,26 @@ namespace Dynamsoft.TWAIN
                 string str = StringTable.fS();
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (string) this.scanner.BUW.BXa.Byw;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (string) this.scanner.AppIdentity.Version.Info;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
             set
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    this.scanner.BUW.BXa.Byw = (StringValue) value;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    this.scanner.AppIdentity.Version.Info = (StringValue) value;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2158,13 +2158,13 @@ namespace Dynamsoft.TWAIN
             string str = StringTable.Bf();
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 this.scanner.GetRecordText(barcodeIndex, out str);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
             return str;
         }
@@ -2174,13 +2174,13 @@ namespace Dynamsoft.TWAIN
             int num = 0;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 this.scanner.GetBarcodeField(barcodeInfoType, barcodeIndex, out num);
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
             return num;
         }
@@ -2192,13 +2192,13 @@ namespace Dynamsoft.TWAIN
                 int num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     return (this.scanner as ScanSettings).GetRecordCount();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2211,13 +2211,13 @@ namespace Dynamsoft.TWAIN
                 short num = 0;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    num = (short) Logger.BWF;
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    num = (short) Logger.Verbosity;
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    ((IScannerOperations)this.scanner).CreateException();
                 }
                 // If reading the verbosity throws, 0 is returned and the error is only recorded.
                 return num;
@@ -2226,34 +2226,34 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     // Only 0, 1 and 2 are accepted. Any other value, including negatives, leaves
                     // the current verbosity unchanged and records TWERR_VALUE as the last error
                     // without throwing. The version line below is still attempted in that case.
                     if ((value >= 0) && (value < 3))
                     {
-                        Logger.BWF = (Logger.LogVerbosity) value;
+                        Logger.Verbosity = (Logger.LogVerbosity) value;
                     }
                     else
                     {
-                        ((IScannerOperations)this.scanner).A(ErrorCode.TWERR_VALUE);
+                        ((IScannerOperations)this.scanner).SetLastError(ErrorCode.TWERR_VALUE);
                     }
                     if (!this.versionLogged)
                     {
                         // The verbosity is held on the static Logger, so it is shared by every
                         // TwainManager in the process and not stored per instance.
-                        Logger.A(Logger.BWf, string.Format(StringTable.fx(), StringTable.fS(), StringTable.fY(), AppInfo.Bvp));
-                        // The flag stays false while verbosity equals Logger.LogVerbosity.Bzh. A
+                        Logger.Write(Logger.VersionVerbosity, string.Format(StringTable.fx(), StringTable.fS(), StringTable.fY(), AppInfo.Version));
+                        // The flag stays false while verbosity equals Logger.LogVerbosity.Off. A
                         // later LogLevel assignment then writes the version line again, so the
                         // line is written once per instance after logging first reaches a level
                         // other than that one.
-                        this.versionLogged = Logger.BWF != Logger.LogVerbosity.Bzh;
+                        this.versionLogged = Logger.Verbosity != Logger.LogVerbosity.Off;
                     }
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2269,13 +2269,13 @@ namespace Dynamsoft.TWAIN
                 bool flag = true;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    flag = ((IScannerOperations)this.scanner).X();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    flag = ((IScannerOperations)this.scanner).GetUseTwainDsm();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
                 return flag;
             }
@@ -2283,13 +2283,13 @@ namespace Dynamsoft.TWAIN
             {
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    ((IScannerOperations)this.scanner).B(value);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetUseTwainDsm(value);
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2301,13 +2301,13 @@ namespace Dynamsoft.TWAIN
                 TWEIMagType twmd_INVALID = TWEIMagType.TWMD_INVALID;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                     return (this.scanner as ScanSettings).MagType();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2319,13 +2319,13 @@ namespace Dynamsoft.TWAIN
                 string pMagData = null;
                 try
                 {
-                    ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).AsciiText();
+                    ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                    return (this.scanner as ScanSettings).MagData();
                 }
                 catch (Exception exception)
                 {
-                    ((IScannerOperations)this.scanner).A(exception);
-                    throw ((IScannerOperations)this.scanner).g();
+                    ((IScannerOperations)this.scanner).RecordError(exception);
+                    throw ((IScannerOperations)this.scanner).CreateException();
                 }
             }
         }
@@ -2339,13 +2339,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
                 return this.OpenSourceUI();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -2354,13 +2354,13 @@ namespace Dynamsoft.TWAIN
             bool flag = false;
             try
             {
-                ((IScannerOperations)this.scanner).A(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).s();
+                ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
+                return ((IScannerOperations)this.scanner).EnableSourceUIOnly();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -2382,12 +2382,12 @@ namespace Dynamsoft.TWAIN
             }
             try
             {
-                this.scanner.A();
+                this.scanner.Release();
             }
             catch (Exception exception)
             {
-                ((IScannerOperations)this.scanner).A(exception);
-                throw ((IScannerOperations)this.scanner).g();
+                ((IScannerOperations)this.scanner).RecordError(exception);
+                throw ((IScannerOperations)this.scanner).CreateException();
             }
         }
 
@@ -2399,31 +2399,31 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                return this.scanner.af();
+                return this.scanner.GetScanInNewProcess();
             }
             set
             {
                 // Switching between in-process and separate-process scanning first shuts down the
                 // side currently in use, then flips the mode. Assigning the current value again is
                 // a no-op, so it never closes anything.
-                if (value != this.scanner.af())
+                if (value != this.scanner.GetScanInNewProcess())
                 {
-                    if (this.scanner.af())
+                    if (this.scanner.GetScanInNewProcess())
                     {
-                        ((IScannerOperations)this.scanner).A(false);
+                        ((IScannerOperations)this.scanner).SetDsmProcess(false);
                     }
                     else
                     {
-                        ((IScannerOperations)this.scanner).v();
+                        ((IScannerOperations)this.scanner).CloseSourceManager();
                     }
-                    ((IScannerOperations)this.scanner).C(value);
+                    ((IScannerOperations)this.scanner).SetScanInNewProcess(value);
                 }
             }
         }
 
         public void SetWindowHandle(IntPtr handle)
         {
-            ((IScannerOperations)this.scanner).A(handle);
+            ((IScannerOperations)this.scanner).SetWindowHandle(handle);
         }
 
         public bool ProcessMessage(IntPtr hwnd, int message, IntPtr wParam, IntPtr lParam)
@@ -2437,18 +2437,18 @@ namespace Dynamsoft.TWAIN
             }
             // Returns true only when the scanner core consumed the message. The host should skip
             // its own handling in that case.
-            return this.scanner.A(hwnd, message, wParam, lParam);
+            return this.scanner.ProcessMessage(hwnd, message, wParam, lParam);
         }
 
         public int ExtendedImageInfoQueryLevel
         {
             get
             {
-                return this.scanner.H();
+                return this.scanner.GetExtendedImageInfoQueryLevel();
             }
             set
             {
-                this.scanner.H(value);
+                this.scanner.SetExtendedImageInfoQueryLevel(value);
             }
         }
 
@@ -2456,11 +2456,11 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                return this.scanner.l();
+                return this.scanner.GetAlwaysOnTop();
             }
             set
             {
-                this.scanner.C(value);
+                this.scanner.SetAlwaysOnTop(value);
             }
         }
     }
