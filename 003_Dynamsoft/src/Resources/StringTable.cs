@@ -8,7 +8,6 @@ namespace Resources
     {
         internal static string Bf() { return string.Empty; }
         internal static string fX() { return string.Empty; }
-        internal static string fT() { return string.Empty; }
         internal static string fs() { return string.Empty; }
         internal static string fS() { return string.Empty; }
         internal static string fx() { return string.Empty; }

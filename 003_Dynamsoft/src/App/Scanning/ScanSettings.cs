@@ -43,7 +43,7 @@ namespace App.Scanning
             {
                 return false;
             }
-            this.CapValue = (double) value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetIndicators(ref bool value)
@@ -113,7 +113,7 @@ namespace App.Scanning
             {
                 return false;
             }
-            this.CapValue = (double)value;
+            this.CapValue = value;
             if (!this.CapSet())
             {
                 return false;
@@ -126,7 +126,7 @@ namespace App.Scanning
             {
                 return false;
             }
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetSupportedSizes(ref short value)
@@ -152,7 +152,7 @@ namespace App.Scanning
             {
                 return false;
             }
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
 		/// <summary>
@@ -287,7 +287,7 @@ namespace App.Scanning
 			{
 				return false;
 			}
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetUnits(ref short value)
@@ -313,7 +313,7 @@ namespace App.Scanning
 			{
 				return false;
 			}
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetPixelType(ref short value)
@@ -339,7 +339,7 @@ namespace App.Scanning
 			{
 				return false;
 			}
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetBitDepth(ref short value)
@@ -365,7 +365,7 @@ namespace App.Scanning
 			{
 				return false;
 			}
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetPaperDetectable(ref bool value)
@@ -454,7 +454,7 @@ namespace App.Scanning
 			{
 				return false;
 			}
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetBrightness(ref float value)
@@ -480,7 +480,7 @@ namespace App.Scanning
 			{
 				return false;
 			}
-            this.CapValue = (double)value;
+            this.CapValue = value;
             return this.CapSet();
         }
         public bool GetFeederLoaded(ref bool value)
@@ -694,7 +694,7 @@ namespace App.Scanning
                 }
                 else
                 {
-                    ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                    ImageRegion region = FrameItems[index];
                     region.Left = left;
                     region.Top = top;
                     region.Right = right;
@@ -722,7 +722,7 @@ namespace App.Scanning
             }
             if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                ImageRegion region = FrameItems[index];
                 value = region.Bottom;
                 return true;
             }
@@ -743,7 +743,7 @@ namespace App.Scanning
             }
             if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                ImageRegion region = FrameItems[index];
                 value = region.Top;
                 return true;
             }
@@ -764,7 +764,7 @@ namespace App.Scanning
             }
             if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                ImageRegion region = FrameItems[index];
                 value = region.Right;
                 return true;
             }
@@ -785,7 +785,7 @@ namespace App.Scanning
             }
             if (index >= 0 && index < GetItemCount())
             {
-                ImageRegion region = (ImageRegion)FrameItems[(int)index];
+                ImageRegion region = FrameItems[index];
                 value = region.Left;
                 return true;
             }
@@ -809,7 +809,7 @@ namespace App.Scanning
                 this.SetLastError(Dynamsoft.TWAIN.Enums.ErrorCode.TWERR_INDEX);
                 return false;
             }
-            value = (double)Convert.ToDouble(this.DoubleItems[index]);
+            value = Convert.ToDouble(this.DoubleItems[index]);
             return true;
         }
         public bool GetStringValue(int index, ref string text)

@@ -61,7 +61,6 @@ namespace Dynamsoft.TWAIN
         /// </summary>
         public bool CapGet()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -76,7 +75,6 @@ namespace Dynamsoft.TWAIN
 
         public bool CapGetCurrent()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -91,7 +89,6 @@ namespace Dynamsoft.TWAIN
 
         public bool CapGetDefault()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -135,7 +132,6 @@ namespace Dynamsoft.TWAIN
 
         public bool CapIfSupported(TWQC enumMessageType)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -150,7 +146,6 @@ namespace Dynamsoft.TWAIN
 
         public bool CapReset()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -165,7 +160,6 @@ namespace Dynamsoft.TWAIN
 
         public bool CapSet()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -180,7 +174,6 @@ namespace Dynamsoft.TWAIN
 
         public bool CapSetFrame(int iIndex, Margin margin)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -197,7 +190,6 @@ namespace Dynamsoft.TWAIN
 
         public bool CloseSource()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -233,7 +225,6 @@ namespace Dynamsoft.TWAIN
 
         public bool DisableSource()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -252,7 +243,7 @@ namespace Dynamsoft.TWAIN
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                (this.scanner as ScanSettings).SetCallback(callback);
+                this.scanner.SetCallback(callback);
                 // A false start is turned into an exception built from the scanner's last error.
                 // Callers never see a false return from EnableSource or AcquireImage, only true or
                 // a throw.
@@ -294,11 +285,10 @@ namespace Dynamsoft.TWAIN
 
         public bool FeedPage()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                return (this.scanner as ScanSettings).FeedPage();
+                return this.scanner.FeedPage();
             }
             catch (Exception exception)
             {
@@ -347,7 +337,6 @@ namespace Dynamsoft.TWAIN
 
         public bool OpenSourceManager()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -362,7 +351,6 @@ namespace Dynamsoft.TWAIN
 
         public bool ResetImageLayout()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -377,11 +365,10 @@ namespace Dynamsoft.TWAIN
 
         public bool RewindPage()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                return (this.scanner as ScanSettings).RewindPage();
+                return this.scanner.RewindPage();
             }
             catch (Exception exception)
             {
@@ -392,7 +379,6 @@ namespace Dynamsoft.TWAIN
 
         public bool SelectSource()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -421,7 +407,6 @@ namespace Dynamsoft.TWAIN
 
         public bool SetFileXFERInfo(string strFileName, TWICapFileFormat enumFileFormat)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -436,7 +421,6 @@ namespace Dynamsoft.TWAIN
 
         public bool SetImageLayout(Margin margin)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -451,7 +435,6 @@ namespace Dynamsoft.TWAIN
 
         public bool LoadCustomDSData(string strFileName)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -466,7 +449,6 @@ namespace Dynamsoft.TWAIN
 
         public bool LoadCustomDSDataEx(byte[] bytData)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -481,7 +463,6 @@ namespace Dynamsoft.TWAIN
 
         public bool SaveCustomDSData(string strSaveFileName)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -500,7 +481,6 @@ namespace Dynamsoft.TWAIN
         /// </summary>
         public bool SaveCustomDSDataEx(out byte[] bytData)
         {
-            bool flag = false;
             bytData = new byte[0];
             try
             {
@@ -562,11 +542,10 @@ namespace Dynamsoft.TWAIN
         /// </summary>
         public string SourceNameItems(short sIndex)
         {
-            string str = StringTable.Bf();
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                return ((IScannerOperations)this.scanner).GetSourceName((int) sIndex);
+                return ((IScannerOperations)this.scanner).GetSourceName(sIndex);
             }
             catch (Exception exception)
             {
@@ -630,7 +609,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetBrightness(value);
+                    this.scanner.SetBrightness(value);
                 }
                 catch (Exception exception)
                 {
@@ -676,11 +655,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).GetCurrentIndex();
+                    return this.scanner.GetCurrentIndex();
                 }
                 catch (Exception exception)
                 {
@@ -693,7 +671,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetCurrentIndex(value);
+                    this.scanner.SetCurrentIndex(value);
                 }
                 catch (Exception exception)
                 {
@@ -707,11 +685,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                double num = 0.0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).GetCurrentValue();
+                    return this.scanner.GetCurrentValue();
                 }
                 catch (Exception exception)
                 {
@@ -724,7 +701,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetCurrentValue(value);
+                    this.scanner.SetCurrentValue(value);
                 }
                 catch (Exception exception)
                 {
@@ -738,11 +715,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).GetDefaultIndex();
+                    return this.scanner.GetDefaultIndex();
                 }
                 catch (Exception exception)
                 {
@@ -756,11 +732,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                double num = 0.0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).GetDefaultValue();
+                    return this.scanner.GetDefaultValue();
                 }
                 catch (Exception exception)
                 {
@@ -792,7 +767,7 @@ namespace Dynamsoft.TWAIN
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                flag = (this.scanner as ScanSettings).SetDoubleValue(iIndex, dbValue);
+                flag = this.scanner.SetDoubleValue(iIndex, dbValue);
             }
             catch (Exception exception)
             {
@@ -822,7 +797,6 @@ namespace Dynamsoft.TWAIN
 
         public bool SetCapItemsString(int iIndex, string strValue)
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -839,11 +813,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                double num = 0.0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).GetMaxValue();
+                    return this.scanner.GetMaxValue();
                 }
                 catch (Exception exception)
                 {
@@ -856,7 +829,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetMaxValue(value);
+                    this.scanner.SetMaxValue(value);
                 }
                 catch (Exception exception)
                 {
@@ -870,11 +843,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                double num = 0.0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).GetMinValue();
+                    return this.scanner.GetMinValue();
                 }
                 catch (Exception exception)
                 {
@@ -887,7 +859,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetMinValue(value);
+                    this.scanner.SetMinValue(value);
                 }
                 catch (Exception exception)
                 {
@@ -901,7 +873,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -932,7 +903,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                double num = 0.0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -949,7 +919,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetStepSize(value);
+                    this.scanner.SetStepSize(value);
                 }
                 catch (Exception exception)
                 {
@@ -1027,7 +997,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                double num = 0.0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1058,7 +1027,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                string str = StringTable.Bf();
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1075,7 +1043,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetCapValueString(value);
+                    this.scanner.SetCapValueString(value);
                 }
                 catch (Exception exception)
                 {
@@ -1093,7 +1061,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).GetContrast(ref num);
+                    this.scanner.GetContrast(ref num);
                 }
                 catch (Exception exception)
                 {
@@ -1107,7 +1075,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetContrast(value);
+                    this.scanner.SetContrast(value);
                 }
                 catch (Exception exception)
                 {
@@ -1121,7 +1089,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                string str = StringTable.Bf();
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1143,7 +1110,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    status = (this.scanner as ScanSettings).GetSourceStatus();
+                    status = this.scanner.GetSourceStatus();
                 }
                 catch (Exception exception)
                 {
@@ -1158,7 +1125,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                string str = StringTable.Bf();
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1179,7 +1145,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWICapDuplex twdx_NONE = TWICapDuplex.TWDX_NONE;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1187,7 +1152,7 @@ namespace Dynamsoft.TWAIN
                     // values with no matching member come back as an unnamed enum value without
                     // being rejected.
                     int pCapData = 0;
-                    (this.scanner as ScanSettings).GetDuplex(ref pCapData);
+                    this.scanner.GetDuplex(ref pCapData);
                     return (TWICapDuplex) pCapData;
                 }
                 catch (Exception exception)
@@ -1202,7 +1167,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                bool flag = false;
                 bool pBoolean = false;
                 try
                 {
@@ -1267,7 +1231,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                bool flag = false;
                 bool pBoolean = false;
                 try
                 {
@@ -1287,7 +1250,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetAutoScan(value);
+                    this.scanner.SetAutoScan(value);
                 }
                 catch (Exception exception)
                 {
@@ -1320,7 +1283,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                bool flag = false;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1369,7 +1331,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetDuplexEnabled(value);
+                    this.scanner.SetDuplexEnabled(value);
                 }
                 catch (Exception exception)
                 {
@@ -1405,7 +1367,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetFeederEnabled(value);
+                    this.scanner.SetFeederEnabled(value);
                 }
                 catch (Exception exception)
                 {
@@ -1438,7 +1400,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                bool flag = false;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1492,7 +1453,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).GetIndicators(ref flag);
+                    this.scanner.GetIndicators(ref flag);
                 }
                 catch (Exception exception)
                 {
@@ -1506,7 +1467,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetIndicators(value);
+                    this.scanner.SetIndicators(value);
                 }
                 catch (Exception exception)
                 {
@@ -1560,7 +1521,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).GetUiControllable(ref flag);
+                    this.scanner.GetUiControllable(ref flag);
                 }
                 catch (Exception exception)
                 {
@@ -1575,7 +1536,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1593,7 +1553,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1611,7 +1570,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1629,7 +1587,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1647,7 +1604,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1665,7 +1621,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWICapFilterType twft_RED = TWICapFilterType.TWFT_RED;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1683,7 +1638,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1701,7 +1655,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                float num = 0f;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1719,7 +1672,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                float num = 0f;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1741,7 +1693,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).GetSupportedSizes(ref sCapData);
+                    this.scanner.GetSupportedSizes(ref sCapData);
                 }
                 catch (Exception exception)
                 {
@@ -1756,7 +1708,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetSupportedSizes(value);
+                    this.scanner.SetSupportedSizes(value);
                 }
                 catch (Exception exception)
                 {
@@ -1790,7 +1742,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWICapPixelFlavor twpf_CHOCOLATE = TWICapPixelFlavor.TWPF_CHOCOLATE;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1812,7 +1763,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetPixelFlavor((short) value);
+                    this.scanner.SetPixelFlavor((short) value);
                 }
                 catch (Exception exception)
                 {
@@ -1825,7 +1776,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWICapPixelType twpt_BW = TWICapPixelType.TWPT_BW;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1846,7 +1796,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetPixelType((short) value);
+                    this.scanner.SetPixelType((short) value);
                 }
                 catch (Exception exception)
                 {
@@ -1864,7 +1814,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).GetXResolution(ref num);
+                    this.scanner.GetXResolution(ref num);
                 }
                 catch (Exception exception)
                 {
@@ -1880,7 +1830,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetResolution(value);
+                    this.scanner.SetResolution(value);
                 }
                 catch (Exception exception)
                 {
@@ -1918,7 +1868,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWICapSetupXFer twsx_NATIVE = TWICapSetupXFer.TWSX_NATIVE;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1956,7 +1905,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWICapUNits twun_INCHES = TWICapUNits.TWUN_INCHES;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -1977,7 +1925,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetUnits((short) value);
+                    this.scanner.SetUnits((short) value);
                 }
                 catch (Exception exception)
                 {
@@ -1995,7 +1943,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).GetTransferCount(ref sCapData);
+                    this.scanner.GetTransferCount(ref sCapData);
                 }
                 catch (Exception exception)
                 {
@@ -2009,7 +1957,7 @@ namespace Dynamsoft.TWAIN
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    (this.scanner as ScanSettings).SetTransferCount(value);
+                    this.scanner.SetTransferCount(value);
                 }
                 catch (Exception exception)
                 {
@@ -2023,7 +1971,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                string str = StringTable.fT();
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -2094,7 +2041,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                string str = StringTable.fs();
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -2126,7 +2072,6 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                string str = StringTable.fS();
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -2189,11 +2134,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                int num = 0;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).GetRecordCount();
+                    return this.scanner.GetRecordCount();
                 }
                 catch (Exception exception)
                 {
@@ -2298,11 +2242,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                TWEIMagType twmd_INVALID = TWEIMagType.TWMD_INVALID;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).MagType();
+                    return this.scanner.MagType();
                 }
                 catch (Exception exception)
                 {
@@ -2316,11 +2259,10 @@ namespace Dynamsoft.TWAIN
         {
             get
             {
-                string pMagData = null;
                 try
                 {
                     ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
-                    return (this.scanner as ScanSettings).MagData();
+                    return this.scanner.MagData();
                 }
                 catch (Exception exception)
                 {
@@ -2336,7 +2278,6 @@ namespace Dynamsoft.TWAIN
         /// </summary>
         public bool EnableSourceUI()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
@@ -2351,7 +2292,6 @@ namespace Dynamsoft.TWAIN
 
         private bool OpenSourceUI()
         {
-            bool flag = false;
             try
             {
                 ((IScannerOperations)this.scanner).SetLastError(ErrorCode.Succeed);
